@@ -1,0 +1,42 @@
+using System;
+
+namespace VeldaTra.GDS_Object
+{
+    /// <summary>
+    /// Eventhandling in general
+    /// </summary>
+    public class GDSListEventManager
+    {
+        public delegate void AfterExportButtonClick(object source, AfterExportButtonClickEvents e);
+        /// <summary>
+        /// Static event, so subscribers stay registered until they unsubscribe and are notified for
+        /// every raise in the process.
+        /// </summary>
+        public static event AfterExportButtonClick AfterExportButton;
+
+        /// <summary>
+        /// The trigger flag is passed through to subscribers unchanged; with no subscribers the
+        /// call does nothing.
+        /// </summary>
+        public static void RaiseAfterGenerateGDSListEvent(bool trigger)
+        {
+            // Source is always null, so handlers cannot tell which object raised the event.
+            AfterExportButton?.Invoke(null, new AfterExportButtonClickEvents(trigger));
+        }
+
+        public class AfterExportButtonClickEvents : EventArgs
+        {
+            private readonly bool EventInfo;
+
+            public AfterExportButtonClickEvents(bool Trigger)
+            {
+                EventInfo = Trigger;
+            }
+
+            public bool GetInfo()
+            {
+                return EventInfo;
+            }
+        }
+    }
+}
