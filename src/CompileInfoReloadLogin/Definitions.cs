@@ -38,4 +38,20 @@ namespace VeldaTra.CompileInfoReloadLogin
 	{
 		public const UInt16 ERR_OK = 0x0000; // success
 	}
+
+	/// <summary>
+	/// Raised when the compile info cannot be sent to or read from the controller.
+	/// </summary>
+	public class CompileInfoUpDownloadException : Exception
+	{
+		public CompileInfoUpDownloadException(string stMessage)
+			: base(stMessage)
+		{
+		}
+
+		public CompileInfoUpDownloadException(string stMessage, Exception innerException)
+			: base(stMessage, innerException)
+		{
+		}
+	}
 }

@@ -26,9 +26,7 @@ using _3S.CoDeSys.POUObject;
 using _3S.CoDeSys.Utilities;
 using _3S.CoDeSys.Controls.Controls;
 using _3S.CoDeSys.Controls.Collections;
-using GarteVik;
 using VeldaTra;
-using VeldaTra.Objects.GDS_Object;
 using System.ComponentModel;
 
 #endregion

@@ -857,7 +857,7 @@ namespace VeldaTra.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TIC file..
+        ///   Looks up a localized string similar to CODESYS01.
         /// </summary>
         internal static string TicFileName {
             get {

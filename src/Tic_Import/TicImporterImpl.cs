@@ -27,7 +27,7 @@ using IMetaObjectStub = _3S.CoDeSys.Core.Objects.IMetaObjectStub;
 using IObject = _3S.CoDeSys.Core.Objects.IObject;
 using IObjectProperty = _3S.CoDeSys.Core.Objects.IObjectProperty;
 using _3S.CoDeSys.Core.SourceDownload;
-using CompilerMessage = VeldaTra.Compiler.CompilerMessage;
+using CompilerMessage = VeldaTra.CompilerMessage;
 using _3S.CoDeSys.TabularDeclarationEditor;
 using _3S.CoDeSys.POUObject;
 using _3S.CoDeSys.STObject;

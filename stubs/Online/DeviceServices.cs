@@ -1,0 +1,79 @@
+// Stand-in for the host IDE's API: declared from the plug-in's calls.
+namespace _3S.CoDeSys.Core.Online
+{
+    using System.Collections.Generic;
+    using System.Text;
+
+    public static class CommandGroup
+    {
+        public const ushort SETTINGS = 0x0001;
+        public const ushort SETTINGSREPLAY = 0x0081;
+    }
+
+    public static class SettingsCommand
+    {
+        public const ushort SRV_GET_STRING_VALUE = 0x0001;
+    }
+
+    public static class ComplexTag
+    {
+        public const ushort TAG_GET_STRING_VALUE = 0x0001;
+        public const ushort TAG_GET_STRING_RESPONSE = 0x0002;
+    }
+
+    public static class DataTag
+    {
+        public const ushort TAG_COMPONENT = 0x0010;
+        public const ushort TAG_KEY = 0x0011;
+    }
+
+    public static class ErrorCode
+    {
+        public const ushort ERR_OK = 0;
+    }
+
+    public enum ContentAlignment
+    {
+        Align42
+    }
+
+    /// <summary>A service request being written, from IOnlineDevice3.CreateService.</summary>
+    public interface IServiceWriter
+    {
+        IComplexTagWriter AddComplexTag(ushort tagId);
+    }
+
+    public interface IComplexTagWriter
+    {
+        IDataTagWriter AddDataTag(ushort tagId, ContentAlignment alignment);
+    }
+
+    public interface IDataTagWriter
+    {
+        void Write(string value, Encoding encoding);
+
+        void AlignWithFillByte(byte fillByte);
+    }
+
+    /// <summary>A service reply, from IOnlineDevice3.ExecuteService; enumerates its top-level tags.</summary>
+    public interface IServiceReader : IEnumerable<IServiceTagReader>
+    {
+        IServiceHeader Header { get; }
+    }
+
+    public interface IServiceHeader
+    {
+        ushort CommandGroup { get; }
+
+        ushort Command { get; }
+    }
+
+    public interface IServiceTagReader
+    {
+        ushort TagId { get; }
+
+        ushort ReadUShort();
+
+        string ReadString(Encoding encoding);
+    }
+}
