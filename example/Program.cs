@@ -2,7 +2,11 @@
 namespace ExampleHost
 {
     using System;
+    using System.IO;
     using System.Windows.Forms;
+    using _3S.CoDeSys.Core.Objects;
+    using HostStandIn;
+    using VeldaTra.GDS_Object;
 
     internal static class Program
     {
@@ -10,7 +14,10 @@ namespace ExampleHost
         private static void Main(string[] args)
         {
             Application.EnableVisualStyles();
-            Application.Run(new Form { Text = "Example host" });
+            Host.LoadPlugIn(typeof(GDSObject).Assembly);
+            var sample = SampleProject.Create(Path.GetFullPath(args.Length > 0 ? args[0] : "Sample"));
+            Host.Get<IObjectManager8>().AddObject(sample.Handle, sample.ApplicationGuid, Guid.NewGuid(), new GDSObject(), "GDS", -1);
+            Application.Run(new MainForm());
         }
     }
 }

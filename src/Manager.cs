@@ -2,13 +2,62 @@ namespace VeldaTra
 {
     using System;
     using _3S.CoDeSys.Core;
+    using _3S.CoDeSys.Core.Components;
+    using _3S.CoDeSys.Core.LanguageModel;
     using _3S.CoDeSys.Core.Messages;
     using _3S.CoDeSys.Core.Objects;
+    using VeldaTra.GDS_Object;
 
-    internal class Manager
+    /// <summary>
+    /// Hands the export button and every compile to the GDS object of the application.
+    /// </summary>
+    [TypeGuid("{192E0BE1-20EE-4130-AFA2-159578D482D5}"), SystemInterface("_3S.Codesys.VeldaTra.Manager")]
+    internal class Manager : ISystemInstanceRequiresInitialization
     {
         public Manager()
         {
+        }
+
+        public void OnAllSystemInstancesAvailable()
+        {
+            GDSListEventManager.AfterExportButton += OnAfterExportButton;
+            APEnvironment.LanguageModelMgr.AfterCompile += OnAfterCompile;
+        }
+
+        private void OnAfterExportButton(object source, GDSListEventManager.AfterExportButtonClickEvents e)
+        {
+            IProject project = APEnvironment.Engine.Projects.PrimaryProject;
+            if (project != null)
+            {
+                Generate(project.Handle, project.ActiveApplication, true, false);
+            }
+        }
+
+        private void OnAfterCompile(object sender, CompileEventArgs e)
+        {
+            IProject project = APEnvironment.Engine.Projects.PrimaryProject;
+            if (project != null)
+            {
+                Generate(project.Handle, e.ApplicationGuid, false, true);
+            }
+        }
+
+        private static void Generate(int nProjectHandle, Guid applicationGuid, bool bExport, bool bExportOnBuild)
+        {
+            GDSObject gdsObject = GDSObject.GetGDSObject(applicationGuid, nProjectHandle);
+            if (gdsObject == null)
+            {
+                return;
+            }
+            IMetaObject metaObject = APEnvironment.ObjectMgr.GetObjectToModify(nProjectHandle, gdsObject.MetaObject.ObjectGuid);
+            try
+            {
+                ((GDSObject)metaObject.Object).GenerateGDSList(false, bExport, bExportOnBuild);
+            }
+            finally
+            {
+                APEnvironment.ObjectMgr.SetObject(metaObject, true, null);
+            }
         }
     }
 

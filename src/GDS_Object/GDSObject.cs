@@ -1,8 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using _3S.CoDeSys.Core.Components;
+using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
+using _3S.CoDeSys.LanguageModel;
+using _3S.CoDeSys.Utilities;
+using VeldaTra.GDS_Object.Download;
+using VeldaTra.Properties;
+using VeldaTra.Tic_Export;
 
 namespace VeldaTra.GDS_Object
 {
@@ -12,9 +20,10 @@ namespace VeldaTra.GDS_Object
     /// </summary>
     [TypeGuid("{B94FAFDE-2DED-45A6-AE73-B7F18C85BAB3}")]
     [StorageVersion("0.0.0.3")]
-    public class GDSObject : GenericObject2
+    public class GDSObject : GenericObject2, IObject
     {
-        //Variables
+        #region Fields
+
         /// <summary>
         /// Export folder of the TIC files; an empty string means the default folder beside the
         /// project.
@@ -45,7 +54,10 @@ namespace VeldaTra.GDS_Object
         /// </summary>
         private bool _downloadPossible = true;
 
-        //Properties
+        #endregion
+
+        #region Properties
+
         public string TicExportPath
         {
             get { return _ticExportPath; }
@@ -70,36 +82,74 @@ namespace VeldaTra.GDS_Object
             set { _downloadPossible = value; }
         }
 
+        public IMetaObject MetaObject { get; set; }
+
+        public Guid Namespace
+        {
+            get { return Guid.Empty; }
+        }
+
+        #endregion
+
         /// <summary>
-        /// Returns the first GDS object found below the given object (an application or the device
-        /// above it), read-only; null when there is none.
+        /// The GDS object among the children of the given object (the application), read-only;
+        /// null when there is none.
         /// </summary>
         public static GDSObject GetGDSObject(Guid guidParent, int nProjectHandle)
         {
-            if (guidParent == Guid.Empty || !APEnvironment.ObjectMgr.ExistsObject(nProjectHandle, guidParent))
+            if (!APEnvironment.ObjectMgr.ExistsObject(nProjectHandle, guidParent))
             {
                 return null;
             }
+            ISVNode gdsNode = FindNode(APEnvironment.ObjectMgr.GetStructuredView(nProjectHandle, guidParent), guidParent)?.Children
+                .FirstOrDefault(node => typeof(GDSObject).IsAssignableFrom(node.ObjectType));
+            return gdsNode == null ? null : APEnvironment.ObjectMgr.GetObjectToRead(nProjectHandle, gdsNode.ObjectGuid).Object as GDSObject;
+        }
 
-            var structuredView = APEnvironment.ObjectMgr.GetStructuredView(nProjectHandle, guidParent);
-            foreach (var node in Flatten(structuredView.Children, n => n.Children))
-            {
-                if (typeof(GDSObject).IsAssignableFrom(node.ObjectType) && IsBelow(nProjectHandle, node.ObjectGuid, guidParent))
-                {
-                    return APEnvironment.ObjectMgr.GetObjectToRead(nProjectHandle, node.ObjectGuid)?.Object as GDSObject;
-                }
-            }
-            return null;
+        private static ISVNode FindNode(ISVNode node, Guid objectGuid)
+        {
+            return node.ObjectGuid == objectGuid ? node : node.Children.Select(child => FindNode(child, objectGuid)).FirstOrDefault(found => found != null);
         }
 
         /// <summary>
-        /// Rebuilds TreeTableParentChildrenList from the application's programs and global
-        /// variable lists. bForDownload is set before an application download (a refused download
-        /// clears DownloadPossible).
+        /// Rebuilds the list from the compile context of the application, keeping the selection,
+        /// then writes the download files (bDownload) or the export files (bExport, or
+        /// bExportOnBuild while ExportTicOnBuild is set).
         /// </summary>
-        public void GenerateGDSList(bool bForDownload, bool bFlag2, bool bFlag3)
+        public void GenerateGDSList(bool bDownload, bool bExport, bool bExportOnBuild)
         {
-            // TODO: build the list from the application's signatures (a later issue writes it).
+            int nProjectHandle = MetaObject.ProjectHandle;
+            IPreCompileContext14 compileContext = APEnvironment.LanguageModelMgr.GetCompileContext(MetaObject.ParentObjectGuid) as IPreCompileContext14;
+            if (compileContext == null)
+            {
+                Messages.WriteError(Resources.ErrorNoCompileContext, nProjectHandle);
+                _downloadPossible = false;
+                return;
+            }
+
+            List<TreeTableParentChilds> list = new List<TreeTableParentChilds>();
+            foreach (ISignature signature in compileContext.AllSignatures)
+            {
+                bool bProgram = signature.POUType == Operator.Program;
+                if ((bProgram || signature.POUType == Operator.GlobalVariables) && string.IsNullOrEmpty(signature.LibraryPath) &&
+                    !APEnvironment.HiddenObjectAdorners.Any(adorner => adorner.ShouldBeHidden(nProjectHandle, signature.ObjectGuid)))
+                {
+                    list.Add(CreateParent(signature, bProgram ? IECObjectType.POU : IECObjectType.GVL, list.Count, nProjectHandle));
+                }
+            }
+            _treeTableParentChildrenList = list;
+            SetOffsets(VarDirection.Input);
+            SetOffsets(VarDirection.Output);
+
+            if (bDownload)
+            {
+                WriteFiles(Path.GetDirectoryName(ProjectFileHelper.GetParameterFilePathOfLinksXML()), false);
+            }
+            if (bExport || (bExportOnBuild && _exportTicOnBuild))
+            {
+                string stProjectPath = APEnvironment.Engine.Projects.PrimaryProject.Path;
+                WriteFiles(_ticExportPath != string.Empty ? _ticExportPath : Path.GetDirectoryName(stProjectPath) + "\\" + Path.GetFileNameWithoutExtension(stProjectPath), true);
+            }
         }
 
         /// <summary>
@@ -125,39 +175,78 @@ namespace VeldaTra.GDS_Object
         }
 
         /// <summary>
-        /// Walks a tree depth-first, parents before their children.
+        /// One parent with a child per variable; a variable found under the same parent in the old
+        /// list keeps its check state and direction. A checked input that the code writes blocks
+        /// the download.
         /// </summary>
-        private static IEnumerable<T> Flatten<T>(IEnumerable<T> nodes, Func<T, IEnumerable<T>> getChildren)
+        private TreeTableParentChilds CreateParent(ISignature signature, IECObjectType objectType, int nIndex, int nProjectHandle)
         {
-            if (nodes == null)
+            TreeTableParentChilds oldParent = _treeTableParentChildrenList.Find(parentChilds => parentChilds.ParentName == signature.OrgName);
+            TreeTableParentChilds parent = new TreeTableParentChilds { Index = nIndex, ParentName = signature.OrgName, Expanded = oldParent != null && oldParent.Expanded };
+            foreach (IVariable variable in signature.All)
             {
-                yield break;
-            }
-            foreach (T node in nodes)
-            {
-                yield return node;
-                foreach (T child in Flatten(getChildren(node), getChildren))
+                GDSIOObject child = new GDSIOObject { ParentObjectName = signature.OrgName, ParentObjectType = objectType };
+                IECVariable iecVariable = child.Variable;
+                iecVariable.OrgName = variable.OrgName;
+                iecVariable.Type = variable.Type;
+                iecVariable.Comment = variable.Comment;
+                iecVariable.TypeClass = variable.CompiledType.Class;
+                iecVariable.DataSize = variable.CompiledType.Size;
+                GDSIOObject oldChild = oldParent?.Children.Find(ioObject => ioObject.Variable.OrgName == variable.OrgName);
+                if (oldChild != null)
                 {
-                    yield return child;
+                    child.checkState = oldChild.checkState;
+                    iecVariable.Direction = oldChild.Variable.Direction;
                 }
+                if (variable.Scope == DeclarationScope.Input || variable.Scope == DeclarationScope.Output)
+                {
+                    iecVariable.Direction = variable.Scope == DeclarationScope.Input ? VarDirection.Input : VarDirection.Output;
+                    iecVariable.DirectionLocked = true;
+                }
+                iecVariable.IsUsedInCodesysIECApp = APEnvironment.LanguageModelMgr.GetVariableAccess(variable.OrgName, false)
+                    .Any(access => (access.Access & AccessType.Write) == AccessType.Write);
+                if (iecVariable.IsUsedInCodesysIECApp && iecVariable.Direction == VarDirection.Input && child.checkState == CheckState.Checked)
+                {
+                    Messages.WriteError(string.Format(Resources.InputAlreadyUsedInCodesys, variable.OrgName), nProjectHandle);
+                    _downloadPossible = false;
+                }
+                parent.Children.Add(child);
+            }
+            int nChecked = parent.Children.Count(ioObject => ioObject.checkState == CheckState.Checked);
+            parent.checkState = nChecked == 0 ? CheckState.Unchecked : nChecked == parent.Children.Count ? CheckState.Checked : CheckState.Indeterminate;
+            return parent;
+        }
+
+        /// <summary>
+        /// Each checked variable of the direction starts where the one before it ends.
+        /// </summary>
+        private void SetOffsets(VarDirection direction)
+        {
+            int nOffset = 0;
+            foreach (GDSIOObject channel in GetSelectedChannels(direction))
+            {
+                channel.Variable.Offset = nOffset;
+                nOffset += channel.PortDataSize;
             }
         }
 
         /// <summary>
-        /// True when guidAncestor is found on the parent chain of guidObject.
+        /// The files read the stored object, so a copy being modified is stored first.
         /// </summary>
-        private static bool IsBelow(int nProjectHandle, Guid guidObject, Guid guidAncestor)
+        private void WriteFiles(string stFolder, bool bCompMeta)
         {
-            IMetaObjectStub stub = APEnvironment.ObjectMgr.GetMetaObjectStub(nProjectHandle, guidObject);
-            while (stub != null && stub.ParentObjectGuid != Guid.Empty)
+            if (MetaObject.IsToModify)
             {
-                if (stub.ParentObjectGuid == guidAncestor)
-                {
-                    return true;
-                }
-                stub = APEnvironment.ObjectMgr.GetMetaObjectStub(nProjectHandle, stub.ParentObjectGuid);
+                APEnvironment.ObjectMgr.SetObject(MetaObject, false, null);
             }
-            return false;
+            Directory.CreateDirectory(stFolder);
+            LList<string> liFiles = new LList<string>();
+            CreateTicConfiguration.CreateLinksXml(liFiles, stFolder, 1);
+            CreateTicConfiguration.CreateTicFiles(liFiles, stFolder, MetaObject.ProjectHandle, MetaObject.ParentObjectGuid);
+            if (bCompMeta)
+            {
+                CreateTicConfiguration.CreateCompMetaXml(liFiles, stFolder, MetaObject.ProjectHandle, MetaObject.ParentObjectGuid);
+            }
         }
     }
 }

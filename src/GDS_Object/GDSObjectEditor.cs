@@ -335,6 +335,7 @@ namespace VeldaTra.GDS_Object
             catch
             {
             }
+            GenerateListForTreeTableView();
         }
 
         /// <summary>
@@ -1847,6 +1848,7 @@ namespace VeldaTra.GDS_Object
             _treeTableView.ToggleOnDblClk = false;
             _treeTableView.AfterCollapse += new TreeTableViewEventHandler(_treeTableView_AfterCollapse);
             _treeTableView.AfterExpand += new TreeTableViewEventHandler(_treeTableView_AfterExpand);
+            _treeTableView.ColumnClick += new ColumnClickEventHandler(_treeTableView_ColumnClick);
             _treeTableView.ColumnWidthChanged += new EventHandler(OnTreeTableViewColumnWidthChanged);
             _treeTableView.ColumnWidthChanging += new ColumnWidthChangingEventHandler(OnTreeTableViewColumnWidthChanging);
             _treeTableView.DoubleClicked += new TreeTableViewMouseEventHandler(_treeTableView_DoubleClicked);

@@ -1,7 +1,7 @@
 using _3S.CoDeSys.Core.LanguageModel;
 using _3S.CoDeSys.Core.Objects;
-using _3S.CoDeSys.GVLObject;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace VeldaTra.Tic_Import
@@ -25,30 +25,24 @@ namespace VeldaTra.Tic_Import
                 return false;
             }
 
-            ISVNode applicationNode = FindNode(APEnvironment.ObjectMgr.GetStructuredView(nHandle, guidApplication), guidApplication);
-            if (applicationNode == null)
-            {
-                return true;
-            }
-
+            // Every object of the project is visited; the lists directly under the application count.
             APEnvironment.TaskConfigUtilities.Initialize2(nHandle, guidApplication);
-            foreach (var node in applicationNode.Children.Where(n => typeof(IGVLObject).IsAssignableFrom(n.ObjectType)))
+            var nodes = new Stack<ISVNode>(APEnvironment.ObjectMgr.GetStructuredView(nHandle, guidApplication).Children);
+            while (nodes.Count > 0)
             {
-                foreach (var gvlObjectProperty in APEnvironment.ObjectMgr.GetObjectToRead(nHandle, node.ObjectGuid).Properties.OfType<GVLObjectProperty>())
+                ISVNode node = nodes.Pop();
+                Array.ForEach(node.Children, nodes.Push);
+                IMetaObjectStub stub = node.GetMetaObjectStub();
+                if (stub.ParentObjectGuid != guidApplication)
+                {
+                    continue;
+                }
+                foreach (GVLObjectProperty gvlObjectProperty in stub.Properties.OfType<GVLObjectProperty>())
                 {
                     APEnvironment.TaskConfigUtilities.AddPou(stBusCycleTask, gvlObjectProperty.DownloadProgram);
                 }
             }
             return true;
-        }
-
-        private static ISVNode FindNode(ISVNode node, Guid objectGuid)
-        {
-            if (node.ObjectGuid == objectGuid)
-            {
-                return node;
-            }
-            return node.Children.Select(child => FindNode(child, objectGuid)).FirstOrDefault(found => found != null);
         }
 
         #endregion

@@ -1,9 +1,6 @@
 // Stand-in for the host IDE's API: declared from the plug-in's calls.
 namespace _3S.CoDeSys.Controls.Controls
 {
-    /// <summary>
-    /// One node of a tree table model: its cells, its parent and its children.
-    /// </summary>
     public interface ITreeTableNode
     {
         bool HasChildren { get; }
@@ -23,9 +20,6 @@ namespace _3S.CoDeSys.Controls.Controls
         bool IsEditable(int nColumnIndex);
     }
 
-    /// <summary>
-    /// A node whose children can be reordered; the model sorts through SwapChildren.
-    /// </summary>
     public interface ITreeTableNode2 : ITreeTableNode
     {
         void SwapChildren(int nIndex1, int nIndex2);

@@ -3,10 +3,6 @@ using System.Windows.Forms;
 
 namespace _3S.CoDeSys.Controls.Controls
 {
-    /// <summary>
-    /// Edits one cell of a TreeTableView in place: BeginEdit hands out the editing control,
-    /// AcceptEdit turns it back into the value for the model node's SetValue.
-    /// </summary>
     public interface ITreeTableViewEditor
     {
         Control BeginEdit(TreeTableViewNode node, int nModelColumnIndex, char cImmediate, ref bool bEditComplete);

@@ -4,9 +4,6 @@ using System.Drawing;
 
 namespace _3S.CoDeSys.Controls.Controls
 {
-    /// <summary>
-    /// Draws and measures the cells of one column of a TreeTableView.
-    /// </summary>
     public interface ITreeTableViewRenderer3
     {
         string RendererType { get; }

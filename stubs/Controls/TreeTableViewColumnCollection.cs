@@ -4,35 +4,12 @@ using _3S.CoDeSys.Controls.Controls;
 
 namespace _3S.CoDeSys.Controls.Collections
 {
-    /// <summary>
-    /// The columns of a TreeTableView, in display order.
-    /// </summary>
     public class TreeTableViewColumnCollection
     {
-        private readonly List<TreeTableViewColumn> _columns = new List<TreeTableViewColumn>();
+        internal List<TreeTableViewColumn> List { get; } = new List<TreeTableViewColumn>();
 
-        internal TreeTableViewColumnCollection()
-        {
-        }
+        public int Count => List.Count;
 
-        public int Count
-        {
-            get { return _columns.Count; }
-        }
-
-        public TreeTableViewColumn this[int nIndex]
-        {
-            get { return _columns[nIndex]; }
-        }
-
-        internal void Add(TreeTableViewColumn column)
-        {
-            _columns.Add(column);
-        }
-
-        internal void Clear()
-        {
-            _columns.Clear();
-        }
+        public TreeTableViewColumn this[int nIndex] => List[nIndex];
     }
 }

@@ -5,9 +5,6 @@ using System.Drawing;
 
 namespace _3S.CoDeSys.Controls.Controls
 {
-    /// <summary>
-    /// Which part of a cell GetBounds returns: the whole cell, or the part the label is drawn in.
-    /// </summary>
     public enum CellBoundsPortion
     {
         Bounds,
@@ -16,36 +13,32 @@ namespace _3S.CoDeSys.Controls.Controls
 
     public class TreeTableViewNode
     {
-        private readonly List<TreeTableViewNode> _children = new List<TreeTableViewNode>();
-
         internal TreeTableViewNode(TreeTableView view, TreeTableViewNode parent, ITreeTableNode modelNode)
         {
             View = view;
             Parent = parent;
             ModelNode = modelNode;
+            Level = parent != null ? parent.Level + 1 : 0;
+            for (int i = 0; i < modelNode.ChildCount; i++)
+            {
+                Children.Add(new TreeTableViewNode(view, this, modelNode.GetChild(i)));
+            }
         }
 
-        public TreeTableView View { get; private set; }
+        public TreeTableView View { get; }
 
-        /// <summary>
-        /// The view node above this one; null for the rows of the model's root nodes.
-        /// </summary>
-        public TreeTableViewNode Parent { get; private set; }
+        public TreeTableViewNode Parent { get; }
 
         public bool Expanded { get; internal set; }
 
         public bool Selected { get; internal set; }
 
-        /// <summary>
-        /// The model node's current values, one per column of the view.
-        /// </summary>
         public object[] CellValues
         {
             get
             {
-                int nCount = View != null ? View.Columns.Count : 0;
-                object[] values = new object[nCount];
-                for (int i = 0; i < nCount; i++)
+                object[] values = new object[View.Columns.Count];
+                for (int i = 0; i < values.Length; i++)
                 {
                     values[i] = ModelNode.GetValue(i);
                 }
@@ -53,56 +46,24 @@ namespace _3S.CoDeSys.Controls.Controls
             }
         }
 
-        internal ITreeTableNode ModelNode { get; private set; }
+        internal ITreeTableNode ModelNode { get; }
 
-        internal List<TreeTableViewNode> Children
-        {
-            get { return _children; }
-        }
+        internal List<TreeTableViewNode> Children { get; } = new List<TreeTableViewNode>();
 
-        /// <summary>
-        /// Depth below the root rows: 0 for a root row.
-        /// </summary>
-        internal int Level
-        {
-            get
-            {
-                int nLevel = 0;
-                for (TreeTableViewNode node = Parent; node != null; node = node.Parent)
-                {
-                    nLevel++;
-                }
-                return nLevel;
-            }
-        }
+        internal int Level { get; }
 
-        /// <summary>
-        /// Expands the row when it has children. Raises no AfterExpand: that event reports the
-        /// user's clicks.
-        /// </summary>
         public void Expand()
         {
-            if (_children.Count > 0 && !Expanded)
+            if (Children.Count > 0 && !Expanded)
             {
                 Expanded = true;
-                if (View != null)
-                {
-                    View.RefreshView();
-                }
+                View.RefreshView();
             }
         }
 
-        /// <summary>
-        /// Bounds of a cell in view coordinates; Rectangle.Empty while the row is hidden under a
-        /// collapsed parent.
-        /// </summary>
         public Rectangle GetBounds(int nColumnIndex, CellBoundsPortion portion)
         {
-            if (View == null)
-            {
-                return Rectangle.Empty;
-            }
-            return View.GetCellBounds(this, nColumnIndex, portion);
+            return View.GetCellBounds(this, nColumnIndex);
         }
     }
 }

@@ -45,14 +45,17 @@ namespace _3S.CoDeSys.Core.Components
 
     public class ComponentManager
     {
+        private static readonly ComponentManager s_singleton = new ComponentManager();
+
         public static ComponentManager Singleton
         {
-            get { throw new NotImplementedException(); }
+            get { return s_singleton; }
         }
 
+        /// <summary>A new instance of the type registered under the type GUID.</summary>
         public T CreateInstance<T>(Guid typeGuid)
         {
-            throw new NotImplementedException();
+            return (T)HostStandIn.Host.CreateByTypeGuid(typeGuid);
         }
     }
 }

@@ -6,7 +6,8 @@ namespace _3S.CoDeSys.Core.Objects
     /// <summary>The content object stored in a project object.</summary>
     public interface IObject
     {
-        IMetaObject MetaObject { get; }
+        /// <summary>Set by the object manager when it stores or hands out the object.</summary>
+        IMetaObject MetaObject { get; set; }
 
         Guid Namespace { get; }
     }

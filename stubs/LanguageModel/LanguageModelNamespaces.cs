@@ -6,6 +6,7 @@ namespace _3S.CoDeSys.LanguageModel
     [Flags]
     public enum AccessType
     {
+        Read = 0,
         Write = 1
     }
 }

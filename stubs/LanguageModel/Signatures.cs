@@ -31,6 +31,31 @@ namespace _3S.CoDeSys.Core.LanguageModel
         string Comment { get; }
 
         ISourcePosition SourcePosition { get; }
+
+        /// <summary>The declared type, e.g. INT or ARRAY[0..3] OF BYTE.</summary>
+        string Type { get; }
+
+        DeclarationScope Scope { get; }
+
+        ICompiledType CompiledType { get; }
+    }
+
+    /// <summary>The VAR section a variable is declared in.</summary>
+    public enum DeclarationScope
+    {
+        Local,
+        Input,
+        Output,
+        InOut,
+        Global
+    }
+
+    public interface ICompiledType
+    {
+        TypeClass Class { get; }
+
+        /// <summary>Size in bytes; 0 when the stand-in cannot reckon it.</summary>
+        int Size { get; }
     }
 
     public interface ISourcePosition
@@ -71,7 +96,11 @@ namespace _3S.CoDeSys.Core.LanguageModel
     {
         Action,
         Method,
-        MethodDecl
+        MethodDecl,
+        Program,
+        FunctionBlock,
+        Function,
+        GlobalVariables
     }
 
     public enum TypeClass
@@ -112,7 +141,7 @@ namespace _3S.CoDeSys.Core.LanguageModel
 
     public interface IConverterFromIEC
     {
-        /// <summary>Reads an IEC duration literal such as t#10ms.</summary>
+        /// <summary>Reads an IEC duration literal such as t#10ms, in milliseconds.</summary>
         long GetDuration(string stLiteral);
 
         /// <summary>Reads an IEC integer literal such as 16#FF.</summary>

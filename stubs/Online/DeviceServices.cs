@@ -4,34 +4,6 @@ namespace _3S.CoDeSys.Core.Online
     using System.Collections.Generic;
     using System.Text;
 
-    public static class CommandGroup
-    {
-        public const ushort SETTINGS = 0x0001;
-        public const ushort SETTINGSREPLAY = 0x0081;
-    }
-
-    public static class SettingsCommand
-    {
-        public const ushort SRV_GET_STRING_VALUE = 0x0001;
-    }
-
-    public static class ComplexTag
-    {
-        public const ushort TAG_GET_STRING_VALUE = 0x0001;
-        public const ushort TAG_GET_STRING_RESPONSE = 0x0002;
-    }
-
-    public static class DataTag
-    {
-        public const ushort TAG_COMPONENT = 0x0010;
-        public const ushort TAG_KEY = 0x0011;
-    }
-
-    public static class ErrorCode
-    {
-        public const ushort ERR_OK = 0;
-    }
-
     public enum ContentAlignment
     {
         Align42

@@ -1,0 +1,215 @@
+// The host's main window: project tree, view of the selected object, messages and menus.
+namespace ExampleHost
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Forms;
+    using _3S.CoDeSys.Core.Commands;
+    using _3S.CoDeSys.Core.Components;
+    using _3S.CoDeSys.Core.Objects;
+    using _3S.CoDeSys.Core.Views;
+    using _3S.CoDeSys.GVLObject;
+    using _3S.CoDeSys.POUObject;
+    using _3S.CoDeSys.STObject;
+    using _3S.CoDeSys.VarDeclObject;
+    using HostStandIn;
+    using VeldaTra.GDS_Object;
+
+    internal class MainForm : Form
+    {
+        private readonly IObjectManager8 _objectManager = Host.Get<IObjectManager8>();
+        private readonly Engine _engine = Host.Get<Engine>();
+        private readonly Project _project;
+        private readonly List<string[]> _log = new List<string[]>();
+        private readonly TreeView _tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
+        private readonly Panel _view = new Panel { Dock = DockStyle.Fill };
+        private readonly ListView _messages = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
+
+        public MainForm()
+        {
+            _project = (Project)_engine.PrimaryProject;
+            Text = "Example host - " + _project.Path;
+            Width = 1200;
+            Height = 850;
+            _messages.Columns.Add("Category", 160);
+            _messages.Columns.Add("Severity", 90);
+            _messages.Columns.Add("Message", 900);
+            var main = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            var top = new SplitContainer { Dock = DockStyle.Fill };
+            top.Panel1.Controls.Add(_tree);
+            top.Panel2.Controls.Add(_view);
+            main.Panel1.Controls.Add(top);
+            main.Panel2.Controls.Add(_messages);
+            Controls.Add(main);
+            main.SplitterDistance = 580;
+            top.SplitterDistance = 260;
+            MainMenuStrip = CreateMenu();
+            Controls.Add(MainMenuStrip);
+            _tree.AfterSelect += (s, e) => ShowObject((ISVNode)e.Node.Tag);
+            FillTree();
+            RefreshMessages();
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            _engine.StartUI(this);
+            _tree.SelectedNode = Find(_tree.Nodes, typeof(GDSObject));
+        }
+
+        private static TreeNode Find(TreeNodeCollection nodes, Type objectType)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                var found = ((ISVNode)node.Tag).ObjectType == objectType ? node : Find(node.Nodes, objectType);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        private MenuStrip CreateMenu()
+        {
+            var menu = new MenuStrip();
+            Func<Guid> app = () => _project.ActiveApplication;
+            AddMenu(menu, "Build").DropDownItems.Add(Item("Build", () => Run(() => Host.Get<LanguageModelManager>().Compile(app()))));
+            AddMenu(menu, "Online").DropDownItems.AddRange(new ToolStripItem[]
+            {
+                Item("Login", () => Host.Get<OnlineManager>().Login(app())),
+                Item("Download", () => Host.Get<OnlineManager>().Download(app())),
+                Item("Create boot application", () => Run(() => Host.Get<OnlineManager>().CreateBootApplication(app())))
+            });
+            AddMenu(menu, "Project").DropDownItems.Add(Item("Save", () => Run(_engine.SaveProject)));
+            var categories = Host.GetAll<ICommandCategory>().ToList();
+            foreach (var command in Host.GetAll<IStandardCommand>().Where(c => c.GetType().Assembly == typeof(GDSObject).Assembly))
+            {
+                var category = categories.FirstOrDefault(c => TypeGuidAttribute.FromType(c.GetType())?.Guid == command.Category);
+                var menuItem = AddMenu(menu, category?.Text ?? "Commands");
+                var item = Item(command.Name, () => Run(() => command.ExecuteBatch(command.CreateBatchArguments())));
+                item.ToolTipText = command.ToolTipText;
+                menuItem.DropDownOpening += (s, e) => item.Enabled = command.Enabled;
+                menuItem.DropDownItems.Add(item);
+            }
+            return menu;
+        }
+
+        private static bool Run(Action action)
+        {
+            action();
+            return true;
+        }
+
+        private static ToolStripMenuItem AddMenu(MenuStrip menu, string stText)
+        {
+            var item = menu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Text == stText);
+            if (item == null)
+            {
+                item = new ToolStripMenuItem(stText);
+                menu.Items.Add(item);
+            }
+            return item;
+        }
+
+        private ToolStripMenuItem Item(string stText, Func<bool> action)
+        {
+            return new ToolStripMenuItem(stText, null, (s, e) =>
+            {
+                try
+                {
+                    _log.Add(action() ? new[] { "Host", "Information", stText + ": done" } : new[] { "Host", "Warning", stText + ": cancelled" });
+                }
+                catch (Exception ex)
+                {
+                    _log.Add(new[] { "Host", "Error", stText + ": " + ex.Message });
+                }
+                FillTree();
+                RefreshMessages();
+            });
+        }
+
+        private void FillTree()
+        {
+            Guid selected = (_tree.SelectedNode?.Tag as ISVNode)?.ObjectGuid ?? Guid.Empty;
+            var adorners = Host.GetAll<IHiddenObjectAdorner>().ToList();
+            _tree.BeginUpdate();
+            _tree.Nodes.Clear();
+            foreach (var node in _objectManager.GetStructuredView(_project.Handle, Guid.Empty).Children)
+            {
+                AddNode(_tree.Nodes, node, adorners, selected);
+            }
+            _tree.ExpandAll();
+            _tree.EndUpdate();
+        }
+
+        private void AddNode(TreeNodeCollection nodes, ISVNode svNode, List<IHiddenObjectAdorner> adorners, Guid selected)
+        {
+            IMetaObjectStub stub = svNode.GetMetaObjectStub();
+            if (adorners.Any(a => a.ShouldBeHidden(stub)))
+            {
+                return;
+            }
+            var node = nodes.Add(stub.Name);
+            node.Tag = svNode;
+            foreach (var child in svNode.Children)
+            {
+                AddNode(node.Nodes, child, adorners, selected);
+            }
+            if (stub.ObjectGuid == selected)
+            {
+                _tree.SelectedNode = node;
+            }
+        }
+
+        private void ShowObject(ISVNode node)
+        {
+            _project.SelectedSVNodes = new[] { node };
+            foreach (Control control in _view.Controls.Cast<Control>().ToList())
+            {
+                control.Dispose();
+            }
+            var factory = Host.GetAll<IModelessEditorViewFactory>().FirstOrDefault(f => f.AcceptsObjectType(node.ObjectType, new Type[0]));
+            Control content;
+            if (factory != null)
+            {
+                IEditorView view = factory.Create();
+                view.Editor.SetObject(_project.Handle, node.ObjectGuid);
+                (_engine.Frame as Frame)?.OpenView(view);
+                content = view.Control;
+            }
+            else
+            {
+                content = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 10), Text = DeclarationText(_objectManager.GetObjectToRead(_project.Handle, node.ObjectGuid).Object) };
+            }
+            content.Dock = DockStyle.Fill;
+            _view.Controls.Add(content);
+        }
+
+        private static string DeclarationText(IObject obj)
+        {
+            var declaration = (obj as IPOUObject)?.Interface ?? (obj as IGVLObject)?.Interface;
+            string stText = (declaration as ITextVarDeclObject)?.TextDocument.Text ?? obj.GetType().Name;
+            var implementation = (obj as IPOUObject)?.Implementation as ISTImplementationObject;
+            stText += implementation == null ? string.Empty : "\n\n" + implementation.TextDocument.Text;
+            return stText.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
+        }
+
+        private void RefreshMessages()
+        {
+            var storage = Host.Get<MessageStorage>();
+            _messages.BeginUpdate();
+            _messages.Items.Clear();
+            foreach (var category in storage.Categories)
+            {
+                foreach (var message in storage.GetMessages(category))
+                {
+                    _messages.Items.Add(new ListViewItem(new[] { category.Text, message.Severity.ToString(), message.Text }));
+                }
+            }
+            _messages.Items.AddRange(_log.Select(row => new ListViewItem(row)).ToArray());
+            _messages.EndUpdate();
+        }
+    }
+}
