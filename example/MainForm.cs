@@ -185,6 +185,7 @@ namespace ExampleHost
             }
             content.Dock = DockStyle.Fill;
             _view.Controls.Add(content);
+            RefreshMessages();
         }
 
         private static string DeclarationText(IObject obj)

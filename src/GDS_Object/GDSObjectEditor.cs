@@ -875,8 +875,8 @@ namespace VeldaTra.GDS_Object
             try
             {
                 string stMessage;
-                ICompileContext17 compileContext = null;
-                ISignature signature = null;
+                ICompileContext17 compileContext = APEnvironment.LanguageModelMgr.GetCompileContext(_metaObject.ParentObjectGuid) as ICompileContext17;
+                ISignature signature = (compileContext as IPreCompileContext14)?.AllSignatures.FirstOrDefault();
                 if (compileContext == null)
                 {
                     stMessage = VeldaTra.Properties.Resources.RefreshHintNotCompiled;

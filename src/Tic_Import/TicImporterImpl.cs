@@ -639,7 +639,8 @@ namespace VeldaTra.Tic_Import
 
                     if (tic.E == null) continue;
                     // The lists are not cleared between files, so each later file appends to them
-                    // and the port loop below walks all ports read so far again.
+                    // and the port loop below starts at this file's first port.
+                    int nFirstPort = _ioPortNames.Count;
                     GetValuesFromTicClass("Name",_ioPortNames);
                     GetValuesFromTicClass("DataType",_ioPortDatatypes);
                     GetValuesFromTicClass("Offset",_ioPortOffsets);
@@ -668,7 +669,7 @@ namespace VeldaTra.Tic_Import
                     // The five lists are filled in parallel per port, in the same traversal order,
                     // so index i refers to the same port in each; a port missing an attribute
                     // still gets an empty entry to keep the indices aligned.
-                    for (int i = 0; i < _ioPortNames.Count; i++)
+                    for (int i = nFirstPort; i < _ioPortNames.Count; i++)
                     {
                         #region Check for Bits
                         List<IoPortNode> bits = new List<IoPortNode>();

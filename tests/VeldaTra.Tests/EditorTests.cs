@@ -206,6 +206,8 @@ namespace VeldaTra.Tests
             Assert.Equal(CheckState.Unchecked, Stored("GVL.bEnable").checkState);
             Assert.Equal(VarDirection.None, Stored("GVL.nSpeed").Variable.Direction);
             Assert.True(Field<Control>("_lblRefreshHint").Visible);
+            Handler("_lblRefreshHintDetailsButton_Click");
+            Assert.EndsWith("GVL" + Environment.NewLine, ((MessageService)APEnvironment.Engine.MessageService).Shown.Last());
         }
     }
 }
