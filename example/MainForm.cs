@@ -11,8 +11,6 @@ namespace ExampleHost
     using _3S.CoDeSys.Core.Views;
     using _3S.CoDeSys.GVLObject;
     using _3S.CoDeSys.POUObject;
-    using _3S.CoDeSys.STObject;
-    using _3S.CoDeSys.VarDeclObject;
     using HostStandIn;
     using VeldaTra.GDS_Object;
 
@@ -170,31 +168,25 @@ namespace ExampleHost
             {
                 control.Dispose();
             }
-            var factory = Host.GetAll<IModelessEditorViewFactory>().FirstOrDefault(f => f.AcceptsObjectType(node.ObjectType, new Type[0]));
-            Control content;
-            if (factory != null)
+            IEditorView view = Host.GetAll<IModelessEditorViewFactory>().FirstOrDefault(f => f.AcceptsObjectType(node.ObjectType, new Type[0]))?.Create();
+            if (view == null && (typeof(IPOUObject).IsAssignableFrom(node.ObjectType) || typeof(IGVLObject).IsAssignableFrom(node.ObjectType)))
             {
-                IEditorView view = factory.Create();
+                view = new DeclarationEditorView();
+            }
+            Control content;
+            if (view != null)
+            {
                 view.Editor.SetObject(_project.Handle, node.ObjectGuid);
                 (_engine.Frame as Frame)?.OpenView(view);
                 content = view.Control;
             }
             else
             {
-                content = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericMonospace, 10), Text = DeclarationText(_objectManager.GetObjectToRead(_project.Handle, node.ObjectGuid).Object) };
+                content = new TextBox { ReadOnly = true, Text = _objectManager.GetObjectToRead(_project.Handle, node.ObjectGuid).Object.GetType().Name };
             }
             content.Dock = DockStyle.Fill;
             _view.Controls.Add(content);
             RefreshMessages();
-        }
-
-        private static string DeclarationText(IObject obj)
-        {
-            var declaration = (obj as IPOUObject)?.Interface ?? (obj as IGVLObject)?.Interface;
-            string stText = (declaration as ITextVarDeclObject)?.TextDocument.Text ?? obj.GetType().Name;
-            var implementation = (obj as IPOUObject)?.Implementation as ISTImplementationObject;
-            stText += implementation == null ? string.Empty : "\n\n" + implementation.TextDocument.Text;
-            return stText.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
         }
 
         private void RefreshMessages()

@@ -101,6 +101,26 @@ namespace VeldaTra.Tests
             Assert.Equal("Error: " + Resources.NoValidBusCycleTask, ((MessageService)APEnvironment.MessageService).Shown.Last());
         }
 
+        [Fact]
+        public void ViewOpening_MakesImportedListDeclarationReadOnly()
+        {
+            SampleProject sample = TestHost.NewProject();
+            Import(sample, WriteTicFolder());
+            // A frame without a window, so that later message boxes stay off.
+            ((Engine)APEnvironment.Engine).StartUI(null);
+
+            Assert.True(OpenDeclarationPane(sample, Child(sample, List).ObjectGuid).ReadOnly);
+            Assert.False(OpenDeclarationPane(sample, sample.GvlGuid).ReadOnly);
+        }
+
+        private static TextBox OpenDeclarationPane(SampleProject sample, Guid objectGuid)
+        {
+            var view = new DeclarationEditorView();
+            view.SetObject(sample.Handle, objectGuid);
+            ((HostStandIn.Frame)APEnvironment.Engine.Frame).OpenView(view);
+            return (TextBox)view.Panes[0];
+        }
+
         /// <summary>Runs the command with the application selected; its folder dialog opens at the folder and is answered OK.</summary>
         private static void Import(SampleProject sample, string stFolder)
         {
