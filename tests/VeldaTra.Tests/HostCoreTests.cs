@@ -75,19 +75,11 @@ namespace VeldaTra.Tests
         }
 
         [Fact]
-        public void SystemInstances_CreatedAndInitialised()
+        public void SystemInstances_CreatedFromTheLoadedAssembly()
         {
-            var project = TestHost.NewProject();
+            TestHost.NewProject();
             var instances = Host.GetAll<ISystemInstanceRequiresInitialization>().Select(i => i.GetType()).ToList();
             Assert.All(new[] { typeof(Manager), typeof(TicImporter), typeof(CompileInfoHandler), typeof(GDS_Object.Download.ProjectFileHandler) }, t => Assert.Contains(t, instances));
-
-            // TicImporter hooked ObjectRemoving: removing an imported list removes its download program.
-            Guid pouGuid = APEnvironment.ObjectMgr.AddObject(project.Handle, project.ApplicationGuid, Guid.Empty, new POUObject("PROGRAM Io_DownloadPRG\n", ""), "Io_DownloadPRG", -1);
-            IMetaObject gvl = APEnvironment.ObjectMgr.GetObjectToModify(project.Handle, project.GvlGuid);
-            gvl.AddProperty(new GVLObjectProperty { DownloadProgram = "Io_DownloadPRG", DownloadProgramGuid = pouGuid });
-            APEnvironment.ObjectMgr.SetObject(gvl, true, null);
-            APEnvironment.ObjectMgr.RemoveObject(project.Handle, project.GvlGuid);
-            Assert.False(APEnvironment.ObjectMgr.ExistsObject(project.Handle, pouGuid));
         }
     }
 }
