@@ -78,7 +78,7 @@ namespace HostStandIn
             ObjectGuid = objectGuid;
             _panes = new TextBox[] { new DeclarationPane(), new TextBox() }.Take(GetObjectToRead().Object is IPOUObject ? 2 : 1).ToArray();
             Controls.Clear();
-            foreach (TextBox pane in _panes.Reverse())
+            foreach (TextBox pane in Enumerable.Reverse(_panes))
             {
                 pane.Multiline = true;
                 pane.ScrollBars = ScrollBars.Both;
