@@ -8,6 +8,7 @@ namespace ExampleHost
     using _3S.CoDeSys.Core.Commands;
     using _3S.CoDeSys.Core.Components;
     using _3S.CoDeSys.Core.Objects;
+    using _3S.CoDeSys.Core.Online;
     using _3S.CoDeSys.Core.Views;
     using _3S.CoDeSys.GVLObject;
     using _3S.CoDeSys.POUObject;
@@ -23,6 +24,7 @@ namespace ExampleHost
         private readonly TreeView _tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly Panel _view = new Panel { Dock = DockStyle.Fill };
         private readonly ListView _messages = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
+        private IEditorView _openView;
 
         public MainForm()
         {
@@ -76,11 +78,16 @@ namespace ExampleHost
             AddMenu(menu, "Build").DropDownItems.Add(Item("Build", () => Run(() => Host.Get<LanguageModelManager>().Compile(app()))));
             AddMenu(menu, "Online").DropDownItems.AddRange(new ToolStripItem[]
             {
-                Item("Login", () => Host.Get<OnlineManager>().Login(app())),
+                Item("Login", () => SelectOnlineState(Host.Get<OnlineManager>().Login(app()))),
+                Item("Logout", () => SelectOnlineState(Run(() => Host.Get<OnlineManager>().Logout(app())))),
                 Item("Download", () => Host.Get<OnlineManager>().Download(app())),
                 Item("Create boot application", () => Run(() => Host.Get<OnlineManager>().CreateBootApplication(app())))
             });
-            AddMenu(menu, "Project").DropDownItems.Add(Item("Save", () => Run(_engine.SaveProject)));
+            AddMenu(menu, "Project").DropDownItems.AddRange(new ToolStripItem[]
+            {
+                Item("Save", () => Run(_engine.SaveProject)),
+                Item("Delete", () => Run(DeleteSelected))
+            });
             var categories = Host.GetAll<ICommandCategory>().ToList();
             foreach (var command in Host.GetAll<IStandardCommand>().Where(c => c.GetType().Assembly == typeof(GDSObject).Assembly))
             {
@@ -98,6 +105,24 @@ namespace ExampleHost
         {
             action();
             return true;
+        }
+
+        /// <summary>Removes the object selected in the project tree; its parent is shown instead.</summary>
+        private void DeleteSelected()
+        {
+            Guid objectGuid = ((ISVNode)_tree.SelectedNode.Tag).ObjectGuid;
+            _tree.SelectedNode = _tree.SelectedNode.Parent;
+            _objectManager.RemoveObject(_project.Handle, objectGuid);
+        }
+
+        /// <summary>As the host does for the open view with online mode: it selects its online state.</summary>
+        private bool SelectOnlineState(bool bResult)
+        {
+            if (_openView is IHasOnlineMode onlineMode && onlineMode.SelectOnlineState(new OnlineUIServices(), out OnlineState onlineState))
+            {
+                onlineMode.OnlineState = onlineState;
+            }
+            return bResult;
         }
 
         private static ToolStripMenuItem AddMenu(MenuStrip menu, string stText)
@@ -174,10 +199,12 @@ namespace ExampleHost
                 view = new DeclarationEditorView();
             }
             Control content;
+            _openView = view;
             if (view != null)
             {
                 view.Editor.SetObject(_project.Handle, node.ObjectGuid);
                 (_engine.Frame as Frame)?.OpenView(view);
+                SelectOnlineState(true);
                 content = view.Control;
             }
             else

@@ -54,9 +54,10 @@ namespace HostStandIn
             get { return Host.Get<IEngine8>().Projects.PrimaryProject; }
         }
 
-        /// <summary>Compiles the application: the three compile events, new download ids when it changed, the compile info file.</summary>
+        /// <summary>Compiles the application: the Build messages cleared, the three compile events, new download ids when it changed, the compile info file.</summary>
         public void Compile(Guid applicationGuid)
         {
+            Host.Get<MessageStorage>().ClearMessages(new BuildMessageCategory());
             var e = new CompileEventArgs(applicationGuid);
             BeforeCompile?.Invoke(this, e);
             ISignature[] signatures = ParseAll(Project.Handle, applicationGuid).ToArray();

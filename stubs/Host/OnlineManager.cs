@@ -1,15 +1,18 @@
 // Stand-in for the host IDE's API: declared from the plug-in's calls.
-// The online manager: login, download and offline boot application, raising the host's events in its order.
+// The online manager: login, logout, download and offline boot application, raising the host's events in its order.
 namespace HostStandIn
 {
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using _3S.CoDeSys.Core;
     using _3S.CoDeSys.Core.LanguageModel;
+    using _3S.CoDeSys.Core.Messages;
     using _3S.CoDeSys.Core.Objects;
     using _3S.CoDeSys.Core.Online;
     using _3S.CoDeSys.OnlineCommands;
+    using _3S.CoDeSys.OnlineUI;
 
     public class OnlineManager : IOnlineManager15
     {
@@ -68,11 +71,21 @@ namespace HostStandIn
             return true;
         }
 
-        /// <summary>Compiles and downloads the application to its device: false when a handler cancels it.</summary>
+        /// <summary>The application is no longer logged in and releases the device connection of its login.</summary>
+        public void Logout(Guid applicationGuid)
+        {
+            ((OnlineApplication)GetApplication(applicationGuid)).Logout();
+        }
+
+        /// <summary>Compiles and downloads the application to its device: false when the compile has errors or a handler cancels it.</summary>
         public bool Download(Guid applicationGuid)
         {
             var languageModel = Host.Get<ILanguageModelManager30>();
             ((LanguageModelManager)languageModel).Compile(applicationGuid);
+            if (Host.Get<MessageStorage>().GetMessages(new BuildMessageCategory()).Any(m => m.Severity == Severity.Error))
+            {
+                return false;
+            }
             OnlineDevice device = DeviceOf(applicationGuid);
             device.SharedConnect(this);
             try
@@ -168,6 +181,17 @@ namespace HostStandIn
             IsLoggedIn = true;
             AfterApplicationLogin?.Invoke(this, new OnlineEventArgs(applicationGuid));
         }
+
+        internal void Logout()
+        {
+            IsLoggedIn = false;
+            _device.SharedDisconnect(this);
+        }
+    }
+
+    /// <summary>The host's online UI services, which a view with online mode is handed to select its online state.</summary>
+    public class OnlineUIServices : IOnlineUIServices
+    {
     }
 
     /// <summary>Each wrapper the plug-in creates sees the compound logins of the one online manager.</summary>

@@ -8,6 +8,7 @@ namespace VeldaTra.Tests
     using System.Windows.Forms;
     using _3S.CoDeSys.Controls.Controls;
     using _3S.CoDeSys.Core.Objects;
+    using _3S.CoDeSys.Core.Online;
     using _3S.CoDeSys.GVLObject;
     using _3S.CoDeSys.VarDeclObject;
     using HostStandIn;
@@ -208,6 +209,28 @@ namespace VeldaTra.Tests
             Assert.True(Field<Control>("_lblRefreshHint").Visible);
             Handler("_lblRefreshHintDetailsButton_Click");
             Assert.EndsWith("GVL" + Environment.NewLine, ((MessageService)APEnvironment.Engine.MessageService).Shown.Last());
+        }
+
+        [Fact]
+        public void WhileOnline_EditsAreRefusedUntilLogout()
+        {
+            var online = (OnlineManager)APEnvironment.OnlineMgr;
+            Assert.True(online.Login(_sample.ApplicationGuid));
+            SelectOnlineState();
+            Click("bEnable", 0);
+            Assert.Equal(CheckState.Unchecked, Stored("GVL.bEnable").checkState);
+            Assert.False(Field<Control>("_topToolStrip").Enabled);
+            online.Logout(_sample.ApplicationGuid);
+            SelectOnlineState();
+            Click("bEnable", 0);
+            Assert.Equal(CheckState.Checked, Stored("GVL.bEnable").checkState);
+        }
+
+        /// <summary>As the host does for the open view when its application logs in or out.</summary>
+        private void SelectOnlineState()
+        {
+            Assert.True(_editor.SelectOnlineState(new OnlineUIServices(), out OnlineState onlineState));
+            _editor.OnlineState = onlineState;
         }
     }
 }
