@@ -136,12 +136,14 @@ namespace ExampleHost
             return item;
         }
 
+        /// <summary>A menu command; as the host does, the open view's changes are stored before it runs.</summary>
         private ToolStripMenuItem Item(string stText, Func<bool> action)
         {
             return new ToolStripMenuItem(stText, null, (s, e) =>
             {
                 try
                 {
+                    _openView?.Editor.Save(true);
                     _log.Add(action() ? new[] { "Host", "Information", stText + ": done" } : new[] { "Host", "Warning", stText + ": cancelled" });
                 }
                 catch (Exception ex)
