@@ -262,7 +262,7 @@ namespace VeldaTra.CompileInfoReloadLogin
 				}
 
 				// Written in the order the upload side reads: application GUID, then code and data
-				// ids, then two more GUIDs at offsets 48 and 64.
+				// ids, then the last download's code and data ids at offsets 48 and 64.
 				using (var guidStream = new ChunkedMemoryStream())
 				{
 					byte[] applicationGuidBytes = applicationGuid.ToByteArray();
@@ -283,9 +283,10 @@ namespace VeldaTra.CompileInfoReloadLogin
 
 					guidStream.Write(downloadedCodeIdBytes, 0, downloadedCodeIdBytes.Length);
 					guidStream.Write(downloadedDataIdBytes, 0, downloadedDataIdBytes.Length);
-					guidStream.Write(downloadedCodeIdBytes, 0, lastCodeIdBytes.Length);
-					guidStream.Write(downloadedDataIdBytes, 0, lastDataIdBytes.Length);
+					guidStream.Write(lastCodeIdBytes, 0, lastCodeIdBytes.Length);
+					guidStream.Write(lastDataIdBytes, 0, lastDataIdBytes.Length);
 
+					guidStream.Position = 0;
 					FileHelper.DownloadFileToDevice(onlineDevice, targetFileNameBootInfoGuids, guidStream);
 				}
 			}

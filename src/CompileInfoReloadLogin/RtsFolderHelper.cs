@@ -88,9 +88,8 @@ namespace VeldaTra.CompileInfoReloadLogin
 					break;
 				}
 			}
-			// Called even after a timeout, so this call may still block until the service
-			// completes.
-			return dirFuncService.EndGetDirectoryInfo(result);
+			// After a timeout the request is left unanswered and counts as no folder.
+			return result.IsCompleted ? dirFuncService.EndGetDirectoryInfo(result) : null;
 		}
 
 		private string ReadConfigString(string component, string item)

@@ -276,14 +276,13 @@ namespace HostStandIn
         {
         }
 
-        /// <summary>A download sends the whole stream; an upload writes the file at the stream's position.</summary>
+        /// <summary>A download sends the stream from its position; an upload writes the file at the stream's position.</summary>
         private object Transfer(bool bOverwrite)
         {
             string stPath = _device.GetPath(_stDevicePath);
             if (_bDownload)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(stPath));
-                _stream.Position = 0;
             }
             using (Stream file = _bDownload ? new FileStream(stPath, bOverwrite ? FileMode.Create : FileMode.CreateNew) : File.OpenRead(stPath))
             {

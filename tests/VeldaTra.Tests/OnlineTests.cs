@@ -2,6 +2,8 @@ namespace VeldaTra.Tests
 {
     using System;
     using System.IO;
+    using System.Linq;
+    using System.Threading;
     using _3S.CoDeSys.DeviceObject;
     using _3S.CoDeSys.Utilities;
     using HostStandIn;
@@ -20,7 +22,10 @@ namespace VeldaTra.Tests
 
             Assert.True(online.Download(sample.ApplicationGuid));
             Assert.True(File.Exists(Path.Combine(device.Folder, "Application.compileinfo.zip")));
-            Assert.Equal(80, new FileInfo(Path.Combine(device.Folder, "Application.compileinfo_guids")).Length);
+            byte[] guids = File.ReadAllBytes(Path.Combine(device.Folder, "Application.compileinfo_guids"));
+            Assert.Equal(80, guids.Length);
+            APEnvironment.LanguageModelMgr.GetLastDownloadIds(sample.ApplicationGuid, out Guid lastCodeId, out Guid lastDataId);
+            Assert.Equal(lastCodeId.ToByteArray().Concat(lastDataId.ToByteArray()), guids.Skip(48));
 
             Assert.True(online.Login(sample.ApplicationGuid));
             APEnvironment.LanguageModelMgr.GetDownloadIds(sample.ApplicationGuid, out Guid codeId, out Guid dataId);
@@ -45,6 +50,15 @@ namespace VeldaTra.Tests
             File.WriteAllText(Path.Combine(device.Folder, "Runtime.cfg"), "[SysFile]\nPlcLogicPrefix=1\n");
             Assert.Equal("$PlcLogic$/App/", helper.GetRtsFolderName("App"));
 
+            // A device busy for longer than the ten seconds the helper waits counts as one without the folder.
+            var gate = new ManualResetEvent(false);
+            device.CreateFileDownload(new GatedStream(gate), "busy").BeginDownload(true, null, null);
+            using (new Timer(_ => gate.Set(), null, 15000, Timeout.Infinite))
+            {
+                Assert.Equal("", helper.GetRtsFolderName("App"));
+                gate.Set();
+            }
+
             var deviceObject = (IDeviceObject)APEnvironment.ObjectMgr.GetObjectToRead(sample.Handle, sample.DeviceGuid).Object;
             var settings = (TargetSettings)APEnvironment.TargetSettingsMgr.Settings.GetTargetSettingsById(deviceObject.DeviceIdentification);
             settings.Values[TargetSettings.RuntimeVersion] = "3.5.7.0";
@@ -65,6 +79,23 @@ namespace VeldaTra.Tests
                 Assert.Equal("inside.txt", Assert.Single(FileHelper.UnzipFiles(stream, stTarget)).Item1);
             }
             Assert.False(File.Exists(Path.Combine(stFolder, "outside.txt")));
+        }
+
+        /// <summary>A stream whose reads wait until the gate opens.</summary>
+        private class GatedStream : MemoryStream
+        {
+            private readonly WaitHandle _gate;
+
+            public GatedStream(WaitHandle gate)
+            {
+                _gate = gate;
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                _gate.WaitOne();
+                return base.Read(buffer, offset, count);
+            }
         }
     }
 }
