@@ -510,7 +510,7 @@ namespace VeldaTra.GDS_Object
             Rectangle commentOutRect = new Rectangle(outRect.X + alColumnWidths[0], outRect.Y + nRow, outRect.Width - alColumnWidths[0], outRect.Height);
             if (strComment != String.Empty)
             {
-                Size size = g.MeasureString("(*" + strComment + "*)", font, outRect.Width).ToSize();
+                Size size = g.MeasureString("(*" + strComment + "*)", font, commentOutRect.Width).ToSize();
                 nRow += size.Height;
             }
 

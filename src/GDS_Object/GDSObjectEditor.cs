@@ -1049,8 +1049,9 @@ namespace VeldaTra.GDS_Object
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                APEnvironment.MessageService.Error(ex.Message, "GDSObjectEditorExceptionDuringTreeBuild", ex);
             }
             finally
             {
@@ -1113,6 +1114,7 @@ namespace VeldaTra.GDS_Object
                 inputItem.Click += ContextMenuDirection_InputClick;
                 outputItem.Click += ContextMenuDirection_OutputClick;
                 clearItem.Click += ContextMenuDirection_ClearClick;
+                contextMenu.Closed += (s, a) => BeginInvoke(new Action(contextMenu.Dispose));
                 contextMenu.Show(this, PointToClient(MousePosition));
             }
         }
@@ -1207,11 +1209,12 @@ namespace VeldaTra.GDS_Object
 
         private void _treeTableView_MouseDown(object sender, MouseEventArgs e)
         {
-            // Non-left clicks open the direction menu first and then still run the checkbox hit
-            // test below.
+            // Non-left clicks only open the direction menu; the checkbox hit test below is for
+            // left clicks.
             if (e.Button != MouseButtons.Left)
             {
                 RightClickOnColumn(sender, e);
+                return;
             }
             if (!LanguageModelUpToDate)
             {
@@ -1289,7 +1292,7 @@ namespace VeldaTra.GDS_Object
                                 objNode._item.TextColor = GetTextColorForDirection(VarDirection.Input);
                             }
                         }
-                        else if (!ShowOnlyUnconfigured)
+                        else if (!ShowOnlyUnconfigured && !ShowOnlyConfigured)
                         {
                             parentChilds = gdsObject.TreeTableParentChildrenList.Find(_parentObjectName => _parentObjectName.ParentName == objNode._item.Name);
                             setCheckedStateSync(true, parentChilds, objNode, null);

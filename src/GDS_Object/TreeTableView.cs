@@ -283,8 +283,8 @@ namespace VeldaTra.GDS_Object
         public int CompareTo(object obj)
         {
             string tmpName = _item.Name;
-            // The argument must be a TreeTableStructure, not a TreeTableNode, or the cast throws.
-            string Comparename = ((TreeTableStructure)obj).Name;
+            // Nodes are compared by the names of their items.
+            string Comparename = ((TreeTableNode)obj)._item.Name;
 
             return tmpName.CompareTo(Comparename);
         }
@@ -330,8 +330,12 @@ namespace VeldaTra.GDS_Object
             TreeTableStructure item = node.CellValues[nColumnIndex] as TreeTableStructure;
 
             // Width budget is the icon width plus 6 px of padding; e.g. with a 16 px icon and a
-            // 100 px name: 16+6+100+12+2 = 136.
+            // 100 px name: 16+6+100+12+2 = 136. Column 0 adds the checkbox image drawn before it.
             int nPreferredWidth = SystemInformation.SmallIconSize.Width + 6;
+            if (nColumnIndex == 0)
+            {
+                nPreferredWidth += Common.Checkbox_Checked.Width;
+            }
             if (item != null)
             {
                 if (item.Name != null)
@@ -409,9 +413,8 @@ namespace VeldaTra.GDS_Object
                         {
                             int tmpInt = 0;
                             using (Brush colorText = new SolidBrush(item.TextColor))
+                            using (Font font = new Font(tree.Font, FontStyle.Regular))
                             {
-                                // This font is created on every draw and never disposed.
-                                Font font = new Font(tree.Font, FontStyle.Regular);
                                 g.DrawString(item.Name, font, colorText, r, LEFT_FORMAT);
 
                                 tmpInt = (int)g.MeasureString(item.Name, font, -1, LEFT_FORMAT).Width;
@@ -432,8 +435,10 @@ namespace VeldaTra.GDS_Object
                         // is not changed.
                         if (item.DirectionLocked && imageDirection != null)
                         {
-                            Bitmap original = new Bitmap(imageDirection);
-                            imageDirection = ToGrayScale(original);
+                            using (Bitmap original = new Bitmap(imageDirection))
+                            {
+                                imageDirection = ToGrayScale(original);
+                            }
                         }
                         
                         if (imageDirection != null)
@@ -463,7 +468,6 @@ namespace VeldaTra.GDS_Object
                                 direction = "";
                                 break;
                         }
-                        // This brush is not disposed after drawing.
                         Brush directionColor;
                         if (item.DirectionLocked)
                             directionColor = new SolidBrush(Color.Gray);
@@ -475,6 +479,12 @@ namespace VeldaTra.GDS_Object
                         tmpInt = (int)g.MeasureString(direction, tree.Font, -1, LEFT_FORMAT).Width;
                         r.X += tmpInt + 12;
                         r.Width -= tmpInt + 12;
+                        directionColor.Dispose();
+                        // The greyed copy of a locked direction is drawn once and released.
+                        if (item.DirectionLocked)
+                        {
+                            imageDirection?.Dispose();
+                        }
                     }
 
                     break;

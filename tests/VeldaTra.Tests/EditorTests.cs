@@ -168,7 +168,7 @@ namespace VeldaTra.Tests
         }
 
         [Fact]
-        public void UnconfiguredFilter_ShowsUncheckedOrUndirectedRowsAndDisablesTheParentCheckbox()
+        public void Filters_ShowTheirRowsAndDisableTheParentCheckbox()
         {
             Click("bEnable", 0);
             Menu("_showUnconfiguredFromProjectToolStripButton");
@@ -180,6 +180,15 @@ namespace VeldaTra.Tests
             Assert.True(Field<Control>("_FiltersActiveHint").Visible);
             Click("GVL", 0);
             Assert.Equal(CheckState.Unchecked, Stored("GVL.nSpeed").checkState);
+
+            Menu("showOnlyConfiguredToolStripMenuItem");
+            shown = Rows().Select(node => Item(node).Name).ToList();
+            Assert.Contains("bEnable", shown);
+            Assert.DoesNotContain("nSpeed", shown);
+            Assert.False(Item(Row("GVL")).CheckboxEnabled);
+            Click("GVL", 0);
+            Assert.Equal(CheckState.Unchecked, Stored("GVL.nSpeed").checkState);
+            Assert.Equal(CheckState.Checked, Stored("GVL.bEnable").checkState);
         }
 
         [Fact]

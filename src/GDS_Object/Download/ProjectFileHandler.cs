@@ -79,24 +79,27 @@ namespace VeldaTra.GDS_Object.Download
                 }
                 catch (Exception)
                 {
+                    // The paths are taken while the project is still open.
+                    string stLinksFile = ProjectFileHelper.GetParameterFilePathOfLinksXML();
+                    string stTicFile = ProjectFileHelper.GetParameterFilePathOfTicFile();
                     // Close /shut down current solution
                     Guid cmdGuid = new Guid("{095eb048-7e69-4a49-8c7c-3b3efb494bc5}");
                     (APEnvironment.Engine.CommandManager as ICommandManager3).ExecuteCommand(cmdGuid, new string[0]);
 
                     try
                     {
-                        using (AuthFileStream linkStream = new AuthFileStream(ProjectFileHelper.GetParameterFilePathOfLinksXML(), FileMode.Open))
+                        using (AuthFileStream linkStream = new AuthFileStream(stLinksFile, FileMode.Open))
                         {
                             ProjectFileHelper.TransferFile(metaObjectStub.ObjectGuid, linkStream, "links.xml");
                         }
-                        using (AuthFileStream ticFileStream = new AuthFileStream(ProjectFileHelper.GetParameterFilePathOfTicFile(), FileMode.Open))
+                        using (AuthFileStream ticFileStream = new AuthFileStream(stTicFile, FileMode.Open))
                         {
                             ProjectFileHelper.TransferFile(metaObjectStub.ObjectGuid, ticFileStream, "CODESYS01.tic");
                         }
                     }
                     catch (Exception)
                     {
-                        Messages.WriteError(ProjectFileHelper.GetParameterFilePathOfTicFile() + " not found.", APEnvironment.Engine.Projects.PrimaryProject.Handle);
+                        Messages.WriteError(stTicFile + " not found.", handle);
                     }
                 }
             }
@@ -145,12 +148,12 @@ namespace VeldaTra.GDS_Object.Download
 
                 IOnlineDevice3 device = APEnvironment.OnlineMgr.GetOnlineDevice(metaObjectStub.ObjectGuid) as IOnlineDevice3;
 
-                // This state wraps a separate service instance from dirService below; callbacks
-                // end their calls on that one.
+                // The callbacks end their calls on the service of this state, the one that starts
+                // them below.
                 DirServiceStateInformation dirServiceState = new DirServiceStateInformation(device.CreateDirFunctionService());
 
 
-                IDirectoryFunctionService dirService = device.CreateDirFunctionService();
+                IDirectoryFunctionService dirService = dirServiceState.DirService;
                 string rootPath = "Codesys.Gds";
                 DeleteDirectoryRecursive(dirService, dirServiceState, rootPath);
             }
