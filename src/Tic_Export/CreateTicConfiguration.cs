@@ -337,15 +337,15 @@ namespace VeldaTra.Tic_Export
                 // iterate over the connectors
                 foreach (_3S.CoDeSys.DeviceObject.IConnector connector in device.Connectors)
                 {
-                    PLCNextFrame inFrame = null;
-                    PLCNextFrame outFrame = null;
-
                     // look for my connector
                     if (connector.ModuleType == PLCNextConstants.MODULE_TYPE)
                     {
                         // iterate the host parameters
                         foreach(_3S.CoDeSys.DeviceObject.IParameter parameter in connector.HostParameterSet)
                         {
+                            PLCNextFrame inFrame = null;
+                            PLCNextFrame outFrame = null;
+
                             // Frame lengths are counted in whole bytes, so a parameter under 8
                             // bits adds 0 to the frame length.
                             long lCurrentLength = parameter.GetBitSize() / 8;
@@ -590,9 +590,7 @@ namespace VeldaTra.Tic_Export
                             iopart.EL[k].AL[0].n = "NodeId";
                             v = new V();
                             iopart.EL[k].AL[0].Item = v;
-                            // NodeId is written as 0 for every port, whatever node ID was stored
-                            // on the port.
-                            v.Value = "0";
+                            v.Value = port.NodeId;
 
                             iopart.EL[k].AL[1] = new A();
                             iopart.EL[k].AL[1].n = "Name";

@@ -1,6 +1,7 @@
 namespace VeldaTra.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Windows.Forms;
@@ -8,8 +9,11 @@ namespace VeldaTra.Tests
     using _3S.CoDeSys.Core.LanguageModel;
     using _3S.CoDeSys.Core.Messages;
     using _3S.CoDeSys.Core.Objects;
+    using _3S.CoDeSys.DeviceObject;
+    using _3S.CoDeSys.Utilities;
     using HostStandIn;
     using VeldaTra.GDS_Object;
+    using VeldaTra.Tic_Export;
     using Xunit;
 
     /// <summary>
@@ -131,6 +135,55 @@ namespace VeldaTra.Tests
             APEnvironment.ObjectMgr.SetObject(metaObject, true, null);
             Compile();
             Assert.True(File.Exists(stTicFile));
+        }
+
+        private class Param : IParameter
+        {
+            public string Identifier { get; set; }
+            public long Bits;
+            public ChannelType ChannelType { get; set; }
+            public string Value => "";
+            public bool HasBaseType => true;
+            public string BaseType => "BYTE";
+            public bool HasSubElements => false;
+            public IDataElementCollection SubElements => null;
+            public long GetBitOffset() => 0;
+            public long GetBitSize() => Bits;
+        }
+
+        private class Connector : List<IParameter>, IConnector, IParameterSet
+        {
+            public int ModuleType => TicClass.PLCNextConstants.MODULE_TYPE;
+            public IParameterSet HostParameterSet => this;
+            public bool Contains(long lParameterId) => false;
+            public IParameter GetParameter(long lParameterId) => null;
+        }
+
+        private Guid Module(params Param[] aParams)
+        {
+            var device = new DeviceObject();
+            var connector = new Connector();
+            connector.AddRange(aParams);
+            device.Connectors.Add(connector);
+            return APEnvironment.ObjectMgr.AddObject(_sample.Handle, Guid.Empty, Guid.Empty, device, "Module", -1);
+        }
+
+        [Fact]
+        public void ParentTic_StartsANewFrameWhenFullAndKeepsEachModulesNodeId()
+        {
+            // 300 bytes each: the second input no longer fits the first frame (512 bytes).
+            var liModules = new LSortedList<int, Guid>();
+            liModules.Add(0, Module(new Param { Identifier = "A1", Bits = 2400 }, new Param { Identifier = "A2", Bits = 2400 }));
+            liModules.Add(1, Module(new Param { Identifier = "B1", Bits = 16 }));
+            var liFiles = new LList<string>();
+
+            CreateTicConfiguration.CreateParentTicFile(liFiles, Path.GetDirectoryName(ProjectFolder), _sample.Handle, Guid.Empty, liModules);
+
+            var tic = new XmlDocument();
+            tic.Load(Assert.Single(liFiles));
+            Assert.Equal(new[] { "1:IN A1", "1:OUT ", "2:IN A2,B1", "2:OUT " }, tic.SelectNodes("//E[@n='IO:Frame']").Cast<XmlNode>().Select(frame =>
+                frame.SelectSingleNode("AL/A[@n='FrameId']/V").InnerText + " " + string.Join(",", frame.SelectNodes(".//AL/A[@n='Name']/V").Cast<XmlNode>().Select(name => name.InnerText))));
+            Assert.Equal(new[] { "0", "0", "1" }, new[] { Value(tic, "A1", "NodeId"), Value(tic, "A2", "NodeId"), Value(tic, "B1", "NodeId") });
         }
 
         [Fact]
