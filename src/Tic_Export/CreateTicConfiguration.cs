@@ -189,15 +189,15 @@ namespace VeldaTra.Tic_Export
             {
                 LSortedList<uint, PLCNextPara> paraSortedList = new LSortedList<uint, PLCNextPara>();
                 // The first two bytes hold the entry count, big-endian: bytes 0x00,0x03 give 3
-                // entries, read from byte 2 on.
-                int nNbrValues = (array[0] * 256 + array[1]);
+                // entries, read from byte 2 on. Record data of a single byte holds no entry.
+                int nNbrValues = array.Length > 1 ? (array[0] * 256 + array[1]) : 0;
                 int nIdx = 2;
                 for (int i = 0; i < nNbrValues; ++i)
                 {
                     uint nIdxValue = 0;
                     int nLngthValue = 0;
                     // An entry is read only while at least three bytes remain from nIdx. If fewer
-                    // remain, the length stays 0 and the entry is skipped.
+                    // remain, or its value runs past the end, the entry is skipped.
                     if (array.Length > nIdx + 2)
                     {
                         // A non-zero third byte marks a long entry: two-byte big-endian index,
@@ -217,7 +217,7 @@ namespace VeldaTra.Tic_Export
                         }
                     }
 
-                    if (nLngthValue > 0)
+                    if (nLngthValue > 0 && nIdx + nLngthValue <= array.Length)
                     {
                         string stValue = "";
                         // Each value byte becomes two uppercase hex digits, so bytes 0x0A,0xFF
@@ -830,8 +830,9 @@ namespace VeldaTra.Tic_Export
                     }
                     xs.Serialize(writer, config);
                 }
-                catch
+                catch (Exception caughtException)
                 {
+                    Messages.WriteError(stTicFilePath + " not written:\r\n" + Messages.FlattenException(caughtException), APEnvironment.Engine.Projects.PrimaryProject.Handle);
                 }
 
                 file.Close();
@@ -1045,8 +1046,9 @@ namespace VeldaTra.Tic_Export
                     }
                     xs.Serialize(writer, config);
                 }
-                catch
+                catch (Exception caughtException)
                 {
+                    Messages.WriteError(stCompFilePath + " not written:\r\n" + Messages.FlattenException(caughtException), APEnvironment.Engine.Projects.PrimaryProject.Handle);
                 }
 
                 file.Close();
