@@ -103,15 +103,23 @@ namespace VeldaTra.Tic_Import
                         // read links.xml
                         string linksPath = folderBrowser.SelectedPath + @"\links.xml";
                         XmlDocument linksXml = new XmlDocument();
-                        string linksFile = File.ReadAllText(linksPath);
+                        string linksFile;
+                        try
+                        {
+                            linksFile = File.ReadAllText(linksPath);
+                        }
+                        catch (FileNotFoundException)
+                        {
+                            Messages.WriteWarning(string.Format(Properties.Resources.FileNotFound, linksPath), APEnvironment.Engine.Projects.PrimaryProject.Handle);
+                            return;
+                        }
                         linksXml.LoadXml(linksFile);
 
                         // get all ticfiles needed
                         List<string> ticFilesPath = new List<string>();
-                        // ChildNodes[1] expects the XML declaration to be node 0 and the links
-                        // root to be node 1. A file without a declaration would scan the wrong
-                        // node.
-                        foreach (XmlNode node in linksXml.ChildNodes[1])
+                        // The links root element is scanned, whether or not an XML declaration or
+                        // a comment comes before it.
+                        foreach (XmlNode node in linksXml.DocumentElement)
                         {
 
                             try
@@ -132,11 +140,11 @@ namespace VeldaTra.Tic_Import
                                 }
 
                                 // The third attribute names a linked task file. An entry with it
-                                // empty stops the whole scan, not just this entry, so entries
-                                // after it are never read.
-                                if (string.IsNullOrEmpty(node.Attributes?[2].Value))
+                                // empty or absent adds none, and the scan goes on with the next
+                                // entry.
+                                if (string.IsNullOrEmpty(node.Attributes?.Item(2)?.Value))
                                 {
-                                    break;
+                                    continue;
                                 }
 
                                 string pathSecond = folderBrowser.SelectedPath + @"\" + node.Attributes[2].Value;

@@ -535,12 +535,12 @@ namespace VeldaTra.Tic_Import
                 }
 
                 //bits like <!-- Bitpositions: 1.0, -->
-                for (int j = 0; j < xmlIoPortE.LastChild.ChildNodes.Count; j++)
+                for (int j = xmlIoPortE.LastChild.ChildNodes.Count - 1; j >= 0; j--)
                 {
                     if (xmlIoPortE.LastChild.ChildNodes.Item(j) is XmlComment)
                     {
-                        // Removing a node shifts the following ones down by one, so a comment
-                        // right after a removed one is skipped.
+                        // The nodes are walked from the last one back, so removing one shifts
+                        // none that is still to be checked.
                         xmlIoPortE.LastChild.RemoveChild(xmlIoPortE.LastChild.ChildNodes.Item(j) ?? throw new InvalidOperationException());
                     }
                 }
@@ -603,8 +603,7 @@ namespace VeldaTra.Tic_Import
             {
                 try
                 {
-                    // If the read fails with another exception, the text of the previous file is
-                    // still set and is parsed again.
+                    // A file that cannot be read is reported and skipped, like a missing one.
                     fileTextFromTic = File.ReadAllText(filePath);
                 }
                 catch (FileNotFoundException _)
@@ -615,6 +614,7 @@ namespace VeldaTra.Tic_Import
                 catch (Exception caughtException)
                 {
                     Messages.WriteWarning("Exception caught in Tic Importer:\r\n" + Messages.FlattenException(caughtException), APEnvironment.Engine.Projects.PrimaryProject.Handle);
+                    continue;
                 }
                 // The resolver is switched off, so external entities and DTDs in the file are not
                 // loaded.
@@ -625,14 +625,14 @@ namespace VeldaTra.Tic_Import
                     xmlDocument.LoadXml(fileTextFromTic);
                     var stringArray = ParseXmlToTic(xmlDocument, out var tic);
                     // Name and endianness are taken from the first file that provides them.
-                    if (stFieldBusName == null && stringArray[0] != null)
+                    if (string.IsNullOrEmpty(stFieldBusName) && stringArray[0] != null)
                     {
                         // The fieldbus name becomes a variable and program prefix, so '.' and ':'
                         // are replaced by '_'.
                         stFieldBusName = CheckForInvalidCharacters(stringArray[0]);
                     }
 
-                    if (stEndianness == null && stringArray[1] != null)
+                    if (string.IsNullOrEmpty(stEndianness) && stringArray[1] != null)
                     {
                         stEndianness = stringArray[1];
                     }
@@ -671,6 +671,11 @@ namespace VeldaTra.Tic_Import
                     // still gets an empty entry to keep the indices aligned.
                     for (int i = nFirstPort; i < _ioPortNames.Count; i++)
                     {
+                        // A port without offset or length has been reported and is left out.
+                        if (_ioPortOffsets[i] == string.Empty || _ioPortSizes[i] == string.Empty)
+                        {
+                            continue;
+                        }
                         #region Check for Bits
                         List<IoPortNode> bits = new List<IoPortNode>();
                         if (_ioPortNames[i].Contains('~'))
@@ -682,9 +687,9 @@ namespace VeldaTra.Tic_Import
                         // or past this one and below offset plus length) is treated as a
                         // container, and every following port in that range becomes one of its
                         // bits.
-                        if (i + 1 < _ioPortNames.Count &&
-                            float.Parse(_ioPortOffsets[i + 1]) >= float.Parse(_ioPortOffsets[i]) &&
-                            float.Parse(_ioPortOffsets[i + 1]) < float.Parse(_ioPortOffsets[i]) + float.Parse(_ioPortSizes[i]))
+                        if (i + 1 < _ioPortNames.Count && _ioPortOffsets[i + 1] != string.Empty &&
+                            float.Parse(_ioPortOffsets[i + 1], CultureInfo.InvariantCulture) >= float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) &&
+                            float.Parse(_ioPortOffsets[i + 1], CultureInfo.InvariantCulture) < float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) + float.Parse(_ioPortSizes[i], CultureInfo.InvariantCulture))
                         {
                             int j = i + 1;
                             do
@@ -705,7 +710,7 @@ namespace VeldaTra.Tic_Import
                                 // to a container.
                                 bits.Add(new IoPortNode(_ioPortNames[j], _ioPortDatatypes[j], _ioPortOffsets[j], _ioPortSizes[j], _ioPortFrameIds[j], bits, iBitOffset));
                                 j++;
-                            } while (j < _ioPortNames.Count && float.Parse(_ioPortOffsets[j]) >= float.Parse(_ioPortOffsets[i]) && float.Parse(_ioPortOffsets[j]) < float.Parse(_ioPortOffsets[i]) + float.Parse(_ioPortSizes[i]));
+                            } while (j < _ioPortNames.Count && _ioPortOffsets[j] != string.Empty && float.Parse(_ioPortOffsets[j], CultureInfo.InvariantCulture) >= float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) && float.Parse(_ioPortOffsets[j], CultureInfo.InvariantCulture) < float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) + float.Parse(_ioPortSizes[i], CultureInfo.InvariantCulture));
                             // The container keeps only the whole-byte part of its offset and size;
                             // the bit part is carried by the bit nodes.
                             _ioPorts.Add(new IoPortNode(_ioPortNames[i], _ioPortDatatypes[i], _ioPortOffsets[i].Split('.')[0], _ioPortSizes[i].Split('.')[0], _ioPortFrameIds[i], bits, 0));
@@ -718,7 +723,7 @@ namespace VeldaTra.Tic_Import
                         {
                             // A size with a bit part is rounded up to whole bytes, e.g. "1.4"
                             // becomes 2, so the copy covers the partial byte.
-                            _ioPorts.Add(new IoPortNode(_ioPortNames[i], _ioPortDatatypes[i], _ioPortOffsets[i].Split('.')[0], string.Format("{0}", Math.Ceiling(float.Parse(_ioPortSizes[i]))), _ioPortFrameIds[i], bits, 0));
+                            _ioPorts.Add(new IoPortNode(_ioPortNames[i], _ioPortDatatypes[i], _ioPortOffsets[i].Split('.')[0], string.Format("{0}", Math.Ceiling(float.Parse(_ioPortSizes[i], CultureInfo.InvariantCulture))), _ioPortFrameIds[i], bits, 0));
                         }
                         else
                         {
@@ -1115,18 +1120,19 @@ namespace VeldaTra.Tic_Import
                 switch (stFunctionToCall)
                 {
                     case"WORD_AS_LWORD":
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[0 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W0;\n";
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[1 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W1;\n";
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[2 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W2;\n";
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[3 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W3;\n";
-                        break;
                     case"WORD_AS_DWORD":
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[0 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W0;\n";
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[1 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W1;\n";
+                        // Each part is read from the word its bit offset falls in, as in the
+                        // combining function, so parts may be fewer than words or not start at 0.
+                        for (int k = 0; k < ioPort.Bits.Count; k++)
+                        {
+                            functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[k].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%W" + ioPort.Bits[k].BitOffset / 16 + ";\n";
+                        }
                         break;
                     case"DWORD_AS_LWORD":
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[0 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%D0;\n";
-                        functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[1 ].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%D1;\n";
+                        for (int k = 0; k < ioPort.Bits.Count; k++)
+                        {
+                            functionCallOutputs += "\t" + stCurrentFieldBusName  + "." + ioPort.Bits[k].Name + " := " + stCurrentFieldBusName  + "." + ioPort.Name + ".%D" + ioPort.Bits[k].BitOffset / 32 + ";\n";
+                        }
                         break;
                     default:
                         for (int k = 0; k < ioPort.Bits.Count; k++)

@@ -2,9 +2,11 @@ namespace VeldaTra.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Reflection;
+    using System.Text.RegularExpressions;
     using System.Windows.Forms;
     using _3S.CoDeSys.Core.Messages;
     using _3S.CoDeSys.Core.Objects;
@@ -68,6 +70,54 @@ namespace VeldaTra.Tests
             string[] texts = Texts(VeldaTraMessageCategory.Instance);
             Assert.Contains(string.Format(Resources.InvalidFrameId, "SIDE"), texts);
             Assert.Contains(string.Format(Resources.DataTypeNotSupported, "Float128"), texts);
+        }
+
+        [Fact]
+        public void Import_ReportsMissingLinksFile_ScansPastEntriesWithoutTaskFile()
+        {
+            SampleProject sample = TestHost.NewProject();
+            string stFolder = WriteTicFolder();
+            File.Delete(Path.Combine(stFolder, "links.xml"));
+            Import(sample, stFolder);
+            Assert.Contains(string.Format(Resources.FileNotFound, stFolder + @"\links.xml"), Texts(VeldaTraMessageCategory.Instance));
+            Assert.DoesNotContain(Node(sample, sample.ApplicationGuid).Children, n => n.GetMetaObjectStub().Name == List);
+
+            File.WriteAllText(Path.Combine(stFolder, "links.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<TIC>\n  <Arc role=\"Parent\" from=\"Axl.tic\" />\n" +
+                "  <Arc role=\"Sibling\" from=\"Axl.tic\" to=\"\" />\n  <Arc role=\"Sibling\" from=\"Axl.tic\" to=\"Dev1.tic\" />\n</TIC>\n");
+            Import(sample, stFolder);
+            string stList = ((ITextVarDeclObject)((IGVLObject)Child(sample, List).Object).Interface).TextDocument.Text;
+            Assert.Contains("Speed : UINT; //IN", stList);
+            Assert.Contains("Level : INT; //IN", stList);
+        }
+
+        [Fact]
+        public void ImportTicFile_NameFromLaterFile_SkipsCommentsAndPortsWithoutOffsetOrLength_SplitsPartsByOffset_InAnyCulture()
+        {
+            TestHost.NewProject();
+            string stFolder = WriteTicFolder();
+            File.WriteAllText(Path.Combine(stFolder, "NoName.tic"), Without(Tic(
+                Frame("IN", Port("Head", "Unsigned8", "0.0", "1.0"), Without(Port("LostA", "Unsigned8", "", "1.0"), "Offset"),
+                    Port("Twelve", "Bitstring16", "1.0", "1.4"), Without(Port("LostB", "Unsigned8", "3.0", ""), "Length")),
+                Frame("OUT", "<!-- a -->", "<!-- b -->", Port("Pair", "Bitstring32", "0.0", "4.0"), Port("High", "Bitstring16", "2.0", "2.0"),
+                    Without(Port("LostC", "Unsigned8", "", "1.0"), "Offset"))), "ComponentName", "Endianness"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            string stList, stName, stCode;
+            try
+            {
+                stList = TicImporter.ImportTicFile(new List<string> { Path.Combine(stFolder, "NoName.tic"), Path.Combine(stFolder, "Dev1.tic") }, out stName, out _, out stCode);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal(List, stName);
+            Assert.Contains("eEndianness.BigEndian", stCode);
+            Assert.Contains("Cmd : USINT; //OUT", stList);
+            Assert.Contains("pbDest := ADR(Arp_Io_Axl.Twelve);\n\tCmpVeldaTra.CopyOutputDataAnsiC(pOutputData := pbDest, Offset := 1, Size := 2);", stCode);
+            Assert.Contains("\tArp_Io_Axl.High := Arp_Io_Axl.Pair.%W1;\n", stCode);
+            Assert.DoesNotContain("Lost", stList);
         }
 
         [Fact]
@@ -197,6 +247,12 @@ namespace VeldaTra.Tests
         {
             return "<E n=\"IO:Frame\"><AL><A n=\"FrameId\"><V>" + stFrameId + "</V></A></AL><EL><E n=\"IO:Ports\"><AL><A n=\"PortCount\"><V>" + ports.Length +
                 "</V></A></AL><EL>" + string.Concat(ports) + "</EL></E></EL></E>";
+        }
+
+        /// <summary>The XML without the attributes of these names, as a file that lacks them.</summary>
+        private static string Without(string stXml, params string[] attributes)
+        {
+            return attributes.Aggregate(stXml, (x, a) => Regex.Replace(x, "<A n=\"" + a + "\"><V>[^<]*</V></A>", ""));
         }
 
         private static string Port(string stName, string stType, string stOffset, string stLength)
