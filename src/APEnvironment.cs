@@ -202,11 +202,7 @@ namespace VeldaTra
         /// loads. The default Lazy mode is thread-safe, so concurrent first calls still build only
         /// one DependencyBag.
         /// </summary>
-        private static Lazy<DependencyBag> s_bag = new Lazy<DependencyBag>(() =>
-        {
-            var x = new DependencyBag();
-            return x;
-        });
+        private static Lazy<DependencyBag> s_bag = new Lazy<DependencyBag>(() => new DependencyBag());
     }
 
     /// <summary>

@@ -67,13 +67,13 @@ namespace VeldaTra
     /// </summary>
     public class VeldaTraMessage : IMessage
     {
-        private IMetaObject _mopers;
+        private IMetaObject _metaObject;
         private string _stMessage = string.Empty;
         private _3S.CoDeSys.Core.Messages.Severity _severity = Severity.Information;
 
-        public VeldaTraMessage(IMetaObject mopers, string stMessage, _3S.CoDeSys.Core.Messages.Severity sev)
+        public VeldaTraMessage(IMetaObject metaObject, string stMessage, _3S.CoDeSys.Core.Messages.Severity sev)
         {
-            _mopers   = mopers;
+            _metaObject = metaObject;
             _stMessage = stMessage;
             _severity = sev;
         }
@@ -87,9 +87,9 @@ namespace VeldaTra
 
         public Guid ObjectGuid
         {
-            // _mopers is dereferenced on every read, so it must be non-null when the message is
+            // _metaObject is dereferenced on every read, so it must be non-null when the message is
             // built or when these getters are called.
-            get { return _mopers.ObjectGuid; }
+            get { return _metaObject.ObjectGuid; }
         }
 
         public long Position
@@ -104,7 +104,7 @@ namespace VeldaTra
 
         public int ProjectHandle
         {
-            get { return _mopers.ProjectHandle; }
+            get { return _metaObject.ProjectHandle; }
         }
 
         public Severity Severity
@@ -250,12 +250,12 @@ namespace VeldaTra
         internal static void Write(string stMessage, Guid gdObj, Int32 nProj, long lPosition, short sLength,
                              Severity severity, IMessageCategory category = null)
         {
-            var aiParallelOperFixLogmessage = new VeldaTraLogMessage(stMessage, gdObj, nProj, lPosition, sLength, severity);
+            var logMessage = new VeldaTraLogMessage(stMessage, gdObj, nProj, lPosition, sLength, severity);
             if (category == null)
             {
                 category = VeldaTraMessageCategory.Instance;
             }
-            APEnvironment.MessageStorage.AddMessage(category, aiParallelOperFixLogmessage);
+            APEnvironment.MessageStorage.AddMessage(category, logMessage);
         }
 
         /// <summary>

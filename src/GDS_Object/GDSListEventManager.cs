@@ -26,16 +26,16 @@ namespace VeldaTra.GDS_Object
 
         public class AfterExportButtonClickEvents : EventArgs
         {
-            private readonly bool EventInfo;
+            private readonly bool _bTrigger;
 
-            public AfterExportButtonClickEvents(bool Trigger)
+            public AfterExportButtonClickEvents(bool bTrigger)
             {
-                EventInfo = Trigger;
+                _bTrigger = bTrigger;
             }
 
             public bool GetInfo()
             {
-                return EventInfo;
+                return _bTrigger;
             }
         }
     }

@@ -44,7 +44,7 @@ namespace VeldaTra.GDS_Object
                     int nValue;
                     // Empty entries are dropped and unparsable ones become -1, so "120,,x,80"
                     // reads back as {120, -1, 80}.
-                    values = Array.ConvertAll((string[])((string)key[COLUMN_WIDTHS]).Split(new char[1] { ',' }, StringSplitOptions.RemoveEmptyEntries), s => (int.TryParse(s, out nValue) ? nValue : -1));
+                    values = Array.ConvertAll(((string)key[COLUMN_WIDTHS]).Split(new char[1] { ',' }, StringSplitOptions.RemoveEmptyEntries), s => (int.TryParse(s, out nValue) ? nValue : -1));
                 }
             }
             return values;
