@@ -12,12 +12,6 @@ namespace VeldaTra.CompileInfoReloadLogin
 	using _3S.CoDeSys.DeviceObject;
 	using _3S.CoDeSys.OnlineCommands;
 	using _3S.CoDeSys.Utilities;
-	using DEVOBJ = _3S.CoDeSys.Core.Online.OnlineEventArgs;
-	using EX2 = _3S.CoDeSys.Core.Online.OnlineDownloadEventArgs2;
-	using EX4 = _3S.CoDeSys.Core.Online.OnlineDownloadEventArgs4;
-	using OED = _3S.CoDeSys.Core.Online.OnlineDownloadEventArgs;
-	using OOED = _3S.CoDeSys.Core.Online.OnlineEventArgs;
-	using OU = _3S.CoDeSys.Core.Online.OnlineEventArgs;
 
 	/// <summary>
 	/// Registered as a system instance; the host calls OnAllSystemInstancesAvailable once all
@@ -58,11 +52,11 @@ namespace VeldaTra.CompileInfoReloadLogin
 			// this login.
 			foreach (Guid guid in e.ApplicationObjectGuids)
 			{
-				IOnlineApplication applicaion = APEnvironment.OnlineMgr.GetApplication((guid));
-				applicaion.AfterApplicationLogin += OnAfterApplicationLogin;
+				IOnlineApplication application = APEnvironment.OnlineMgr.GetApplication(guid);
+				application.AfterApplicationLogin += OnAfterApplicationLogin;
 				// The indexer overwrites an entry, so a duplicate GUID replaces the stored
 				// application instead of throwing.
-				_onlineApplications[guid] = applicaion;
+				_onlineApplications[guid] = application;
 				_bootProjectTransferModes[guid] = BootProjectTransferMode.Always;
 			}
 		}
@@ -84,36 +78,36 @@ namespace VeldaTra.CompileInfoReloadLogin
 				_onlineApplications[applicationGuid].AfterApplicationLogin -= OnAfterApplicationLogin;
 				_onlineApplications.Remove(applicationGuid);
 			}
-			foreach (Guid projectObject in e.ApplicationObjectGuids.Where(x => _bootProjectTransferModes.ContainsKey(x)))
+			foreach (Guid applicationGuid in e.ApplicationObjectGuids.Where(x => _bootProjectTransferModes.ContainsKey(x)))
 			{
-				_bootProjectTransferModes.Remove(projectObject);
+				_bootProjectTransferModes.Remove(applicationGuid);
 			}
 		}
 
-		private void OnAfterApplicationDownload(object sender, OOED e)
+		private void OnAfterApplicationDownload(object sender, OnlineEventArgs e)
 		{
 			if (!OptionsHelper.EnableCompileInfoReload)
 			{
 				return;
 			}
-			// Only the EX4 event args carry a TransferMode; other args leave the stored mode
+			// Only OnlineDownloadEventArgs4 carries a TransferMode; other args leave the stored mode
 			// unchanged.
-			var args = e as EX4;
+			var args = e as OnlineDownloadEventArgs4;
 			if (args != null && _bootProjectTransferModes.ContainsKey(e.GuidObject))
 			{
 				_bootProjectTransferModes[e.GuidObject] = args.TransferMode;
 			}
 		}
 
-		private void OnAfterApplicationDownload2(object sender, DEVOBJ e)
+		private void OnAfterApplicationDownload2(object sender, OnlineEventArgs e)
 		{
 			if (!OptionsHelper.EnableCompileInfoReload)
 			{
 				return;
 			}
-			var args = e as OED;
-			var args2 = args as EX2;
-			// Reading DownloadException needs the EX2 args; older args are treated as a download
+			var args = e as OnlineDownloadEventArgs;
+			var args2 = args as OnlineDownloadEventArgs2;
+			// Reading DownloadException needs OnlineDownloadEventArgs2; older args are treated as a download
 			// without errors.
 			if (args2 != null && args2.DownloadException != null)
 			{
@@ -126,16 +120,16 @@ namespace VeldaTra.CompileInfoReloadLogin
 			// Simulation mode is a property of the host device, not of the application, so the
 			// device object is read through the host stub.
 			IMetaObjectStub hostStub = ObjectsHelper.GetHostStub(project.Handle, e.GuidObject);
-			var objDowloaded = (IDeviceObject4)APEnvironment.ObjectMgr.GetObjectToRead(hostStub.ProjectHandle, hostStub.ObjectGuid).Object;
-			if (objDowloaded.SimulationMode)
+			var hostDevice = (IDeviceObject4)APEnvironment.ObjectMgr.GetObjectToRead(hostStub.ProjectHandle, hostStub.ObjectGuid).Object;
+			if (hostDevice.SimulationMode)
 			{
 				return;
 			}
 			
 			bool uploadCompileAndBootInfoToDevice = false;
 
-			// When args is not an OED, this line throws a NullReferenceException. KindOf values
-			// other than Reset and DownloadOnly leave the flag false, so nothing is uploaded to
+			// When args is not an OnlineDownloadEventArgs, this line throws a NullReferenceException. KindOf
+			// values other than Reset and DownloadOnly leave the flag false, so nothing is uploaded to
 			// the device.
 			if (args.KindOf == KindOfDownloadCommand.Reset)
 			{
@@ -199,7 +193,7 @@ namespace VeldaTra.CompileInfoReloadLogin
 		/// Runs once per application per login. The handler detaches itself first so a later login
 		/// event for the same application does nothing here.
 		/// </summary>
-		private void OnAfterApplicationLogin(object sender, OU e)
+		private void OnAfterApplicationLogin(object sender, OnlineEventArgs e)
 		{
 			if (!OptionsHelper.EnableCompileInfoReload)
 			{
@@ -209,12 +203,12 @@ namespace VeldaTra.CompileInfoReloadLogin
 			{
 				return;
 			}
-			IOnlineApplication applicaton = _onlineApplications[e.GuidObject];
-			applicaton.AfterApplicationLogin -= OnAfterApplicationLogin;
+			IOnlineApplication application = _onlineApplications[e.GuidObject];
+			application.AfterApplicationLogin -= OnAfterApplicationLogin;
 			_onlineApplications.Remove(e.GuidObject);
 
-			Guid codeId = applicaton.CodeId;
-			Guid dataId = applicaton.DataId;
+			Guid codeId = application.CodeId;
+			Guid dataId = application.DataId;
 			
 			// Ensure LM knows GUIDs of existing libraries - otherwise GUIDs might differ to LM GUIDs which causes to upload compile info
 			APEnvironment.LanguageModelMgr.ProcessQueuedLibraryPreCompileContexts(true);

@@ -8,7 +8,7 @@ namespace VeldaTra.CompileInfoReloadLogin
 		/// <summary>
 		/// The reply group is the request group with bit 0x80 set.
 		/// </summary>
-		public const UInt16 SETTINGSREPLAY = 0x0086;
+		public const UInt16 SETTINGSREPLY = 0x0086;
 	}
 
 	/// <summary>

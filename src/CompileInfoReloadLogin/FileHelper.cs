@@ -94,7 +94,7 @@ namespace VeldaTra.CompileInfoReloadLogin
 		{
 			IOnlineDevice3 onlineDevice = null;
 			object owner = new object();
-			string tempFile = string.Empty;
+			string tempFolder = string.Empty;
 
 			try
 			{
@@ -113,11 +113,11 @@ namespace VeldaTra.CompileInfoReloadLogin
 				bool guidsAreEqual = false;
 				byte[] dataGuids;
 
-				using (var zipDataGuids = new ChunkedMemoryStream())
+				using (var guidsStream = new ChunkedMemoryStream())
 				{
-					UploadFileFromDevice(onlineDevice, targetFileNameBootInfoGuids, zipDataGuids);
+					UploadFileFromDevice(onlineDevice, targetFileNameBootInfoGuids, guidsStream);
 
-					dataGuids = zipDataGuids.ToArray();
+					dataGuids = guidsStream.ToArray();
 
 					Guid applicationGuidInFile = new Guid(dataGuids.Take(16).ToArray());
 					Guid guidCodeLZSinboot = new Guid(dataGuids.Skip(16).Take(16).ToArray());
@@ -128,10 +128,10 @@ namespace VeldaTra.CompileInfoReloadLogin
 					if (applicationGuidInFile == applicationGuid)
 					{
 						//Determine, whether compile info reload has to be done
-						bool hasToCompileInfo = APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 3, 40);
+						bool isGE_V35_3_40 = APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 3, 40);
 						
 						bool initLZSnewEqualsCodeLZSnew = false;
-						if (hasToCompileInfo)
+						if (isGE_V35_3_40)
 						{
 							// After an online change, the controller's init id and new code id
 							// stand for the current code and data, so matching these also counts
@@ -170,11 +170,11 @@ namespace VeldaTra.CompileInfoReloadLogin
 						UploadFileFromDevice(onlineDevice, targetFileNameBootInfoZip, zipStreamBootInfo);
 
 						zipStreamBootInfo.Position = 0;
-						tempFile = APEnvironment.Engine.TemporaryFileService.GetTempFolder(Guid.NewGuid().ToString());
+						tempFolder = APEnvironment.Engine.TemporaryFileService.GetTempFolder(Guid.NewGuid().ToString());
 						// The entry name is matched case-insensitively against
 						// "<application>.compileinfo". Other entries stay in the temp folder,
 						// which finally deletes.
-						var tempFileBootInfo = Array.Find(FileHelper.UnzipFiles(zipStreamBootInfo, tempFile), x => x.Item1.ToLowerInvariant() == (applicationName + Constants.SUFFIX_COMPILEINFO).ToLowerInvariant());
+						var tempFileBootInfo = Array.Find(FileHelper.UnzipFiles(zipStreamBootInfo, tempFolder), x => x.Item1.ToLowerInvariant() == (applicationName + Constants.SUFFIX_COMPILEINFO).ToLowerInvariant());
 						if (tempFileBootInfo != null)
 						{
 							// File.Move fails if the target exists, so the old boot info is
@@ -211,9 +211,9 @@ namespace VeldaTra.CompileInfoReloadLogin
 
 				try
 				{
-					if (Directory.Exists(tempFile))
+					if (Directory.Exists(tempFolder))
 					{
-						Directory.Delete(tempFile, true);
+						Directory.Delete(tempFolder, true);
 					}
 				}
 				catch

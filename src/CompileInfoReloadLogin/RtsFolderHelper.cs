@@ -106,7 +106,7 @@ namespace VeldaTra.CompileInfoReloadLogin
 			// The request carries component and key as ASCII strings, each padded with zero bytes
 			// to the tag alignment.
 			var reader = _onlineDevice.ExecuteService(writer);
-			if (reader.Header.CommandGroup == CommandGroup.SETTINGSREPLAY && reader.Header.Command == SettingsCommand.SRV_GET_STRING_VALUE)
+			if (reader.Header.CommandGroup == CommandGroup.SETTINGSREPLY && reader.Header.Command == SettingsCommand.SRV_GET_STRING_VALUE)
 			{
 				foreach (IServiceTagReader tagReader in reader)
 				{

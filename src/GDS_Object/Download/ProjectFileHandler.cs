@@ -22,7 +22,7 @@ namespace VeldaTra.GDS_Object.Download
         public void OnAllSystemInstancesAvailable()
         {
             APEnvironment.OnlineMgr.BeforeApplicationDownload += new BeforeApplicationDownloadEventHandler(this.OnBeforeApplicationDownload);
-            APEnvironment.OnlineMgr.AfterOfflineBootApplication += new AfterOfflineBootApplicationEventHandler(OnAfterOfflineBootapplication);
+            APEnvironment.OnlineMgr.AfterOfflineBootApplication += new AfterOfflineBootApplicationEventHandler(OnAfterOfflineBootApplication);
         }
         
         private void OnBeforeApplicationDownload(object sender, OnlineCancelEventArgs e)
@@ -108,7 +108,7 @@ namespace VeldaTra.GDS_Object.Download
         /// <summary>
         /// Same transfer after an offline boot application build; every failure here is ignored.
         /// </summary>
-        private static void OnAfterOfflineBootapplication(object sender, OnlineEventArgs e)
+        private static void OnAfterOfflineBootApplication(object sender, OnlineEventArgs e)
         {
             if (APEnvironment.Engine.Projects.PrimaryProject == null)
             {
@@ -199,7 +199,7 @@ namespace VeldaTra.GDS_Object.Download
                     }
                 }
             }
-            dfs.BeginDeleteDir(new AsyncCallback(CallbackDeleteRuntimeSync), state, stDirPath);
+            dfs.BeginDeleteDir(new AsyncCallback(CallbackDeleteDirSync), state, stDirPath);
         }
 
         private static void CallbackDeleteFileSync(IAsyncResult result)
@@ -218,7 +218,7 @@ namespace VeldaTra.GDS_Object.Download
             }
         }
 
-        private static void CallbackDeleteRuntimeSync(IAsyncResult result)
+        private static void CallbackDeleteDirSync(IAsyncResult result)
         {
             DirServiceStateInformation state = result.AsyncState as DirServiceStateInformation;
             try
@@ -241,17 +241,17 @@ namespace VeldaTra.GDS_Object.Download
         internal static IDirInfo[] GetDirectoryInfos(IDirectoryFunctionService dfs, string stDirPath)
         {
             IAsyncResult res = dfs.BeginGetDirectoryInfos(null, null, stDirPath, true);
-            DateTime now = DateTime.Now;
-            TimeSpan span = new TimeSpan(0, 0, 30);
+            DateTime start = DateTime.Now;
+            TimeSpan timeout = new TimeSpan(0, 0, 30);
 
-            while (!res.IsCompleted && (DateTime.Now - now) < span)
+            while (!res.IsCompleted && (DateTime.Now - start) < timeout)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(10); //Do not take up 100% CPU-time
 
                 // A clock set backwards or a passed time limit raises an error instead of waiting
                 // further.
-                if ((DateTime.Now < now) || ((DateTime.Now - now) > span)) // check overflow
+                if ((DateTime.Now < start) || ((DateTime.Now - start) > timeout)) // check overflow
                 {
                     throw new OnlineManagerException("File Deletion Error!");
                 }
@@ -296,13 +296,13 @@ namespace VeldaTra.GDS_Object.Download
             lengthyOperation.Abortable = true;
             try
             {
-                long num = 0L;
+                long alreadyTransferred = 0L;
                 while (!asyncResult.AsyncWaitHandle.WaitOne(10, false))
                 {
-                    DownloadProgress progres;
+                    DownloadProgress transferState;
                     long processedBytes, totalBytes;
-                    fileDownload.GetProgress(asyncResult, out progres, out processedBytes, out totalBytes);
-                    switch (progres)
+                    fileDownload.GetProgress(asyncResult, out transferState, out processedBytes, out totalBytes);
+                    switch (transferState)
                     {
                         case DownloadProgress.Initialization:
                             lengthyOperation.TaskProgress("Initializing", 0);
@@ -310,8 +310,8 @@ namespace VeldaTra.GDS_Object.Download
                         case DownloadProgress.Download:
                             // TaskProgress gets the bytes since the last poll, not the running
                             // total.
-                            lengthyOperation.TaskProgress("FileTransferDownload", (int)(processedBytes - num));
-                            num = processedBytes;
+                            lengthyOperation.TaskProgress("FileTransferDownload", (int)(processedBytes - alreadyTransferred));
+                            alreadyTransferred = processedBytes;
                             break;
                         case DownloadProgress.Finished:
                             lengthyOperation.TaskProgress("FileTransferFinished", 0);
