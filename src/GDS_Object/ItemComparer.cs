@@ -40,8 +40,8 @@ namespace VeldaTra.GDS_Object
             }
             // Column 0 of a node holds the whole TreeTableStructure, which carries every field the
             // sort can use.
-            TreeTableStructure item1 = node1.GetValue(0) as TreeTableStructure;
-            TreeTableStructure item2 = node2.GetValue(0) as TreeTableStructure;
+            TreeTableStructure item1 = node1.GetValue(TreeTableViewIndex.INDEX_NAME) as TreeTableStructure;
+            TreeTableStructure item2 = node2.GetValue(TreeTableViewIndex.INDEX_NAME) as TreeTableStructure;
             if (item1 == null || item2 == null)
             {
                 return 0;
@@ -54,7 +54,7 @@ namespace VeldaTra.GDS_Object
             switch (_nColumnIndex)
             {
                 // Name
-                case 0:
+                case TreeTableViewIndex.INDEX_NAME:
                     x = item1.Name;
                     y = item2.Name;
                     break;

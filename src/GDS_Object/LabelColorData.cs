@@ -9,15 +9,15 @@ namespace VeldaTra.GDS_Object
     public class LabelColorData
     {
         private TreeTableStructure _item;
-        private int _nIdx;
+        private int _nColumnIndex;
 
         /// <summary>
-        /// nIdx is the tree table column this cell serves; only 2, 3 and 4 give text.
+        /// nColumnIndex is the tree table column this cell serves; only 2, 3 and 4 give text.
         /// </summary>
-        public LabelColorData(TreeTableStructure item, int nIdx)
+        public LabelColorData(TreeTableStructure item, int nColumnIndex)
         {
             _item = item;
-            _nIdx = nIdx;
+            _nColumnIndex = nColumnIndex;
         }
 
         /// <summary>
@@ -41,19 +41,19 @@ namespace VeldaTra.GDS_Object
                 // Any other index yields the empty string.
                 string stText = string.Empty;
                 // Type
-                if (_nIdx == 2)
+                if (_nColumnIndex == TreeTableViewIndex.INDEX_TYPE)
                 {
                     // VarType, Comment and GDS can be null if set so after construction, so Text
                     // can return null.
                     stText = _item.VarType;
                 }
                 // Comment
-                else if (_nIdx == 3)
+                else if (_nColumnIndex == TreeTableViewIndex.INDEX_COMMENT)
                 {
                     stText = _item.Comment;
                 }
                 // Variable.Port
-                else if (_nIdx == 4)
+                else if (_nColumnIndex == TreeTableViewIndex.INDEX_GDS)
                 {
                     stText = _item.GDS;
                 }

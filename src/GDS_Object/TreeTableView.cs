@@ -28,8 +28,8 @@ namespace VeldaTra.GDS_Object
     /// <summary>
     /// This is the model class that defines the structure of the
     /// tree table model. It is in control of both the data and also 
-    /// of what QueryX class has to be used to get the view renderer
-    /// and view editor using which the UI is rendered. 
+    /// of which view renderer and view editor classes
+    /// render the UI. 
     /// </summary>
     internal class TreeTableModel : AbstractTreeTableModel
     {
@@ -145,30 +145,30 @@ namespace VeldaTra.GDS_Object
         public object GetValue(int nColumnIndex)
         {
             // Name
-            if (nColumnIndex == 0)
+            if (nColumnIndex == TreeTableViewIndex.INDEX_NAME)
             {
                 return _item;
             }
             // Direction
-            else if (nColumnIndex == 1)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_DIRECTION)
             {
                 return _item;
             }
             // Type
-            else if (nColumnIndex == 2)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_TYPE)
             {
                 // For Column which has Editable function, return structure which contain color and Text
-                return new LabelColorData(_item, 2);
+                return new LabelColorData(_item, TreeTableViewIndex.INDEX_TYPE);
             }
             // Comment
-            else if (nColumnIndex == 3)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_COMMENT)
             {
-                return new LabelColorData(_item, 3);
+                return new LabelColorData(_item, TreeTableViewIndex.INDEX_COMMENT);
             }
             // Ports
-            else if (nColumnIndex == 4)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_GDS)
             {
-                return new LabelColorData(_item, 4);
+                return new LabelColorData(_item, TreeTableViewIndex.INDEX_GDS);
             }
 
             // The model defines exactly five columns; any other index is a caller error.
@@ -183,8 +183,8 @@ namespace VeldaTra.GDS_Object
             // Every column returns false, so no cell in this table can be edited in place.
             switch (nColumnIndex)
             {
-                case 0:
-                case 1:
+                case TreeTableViewIndex.INDEX_NAME:
+                case TreeTableViewIndex.INDEX_DIRECTION:
                     return false;
                 default:
                     return false;
@@ -210,7 +210,7 @@ namespace VeldaTra.GDS_Object
         public void SetValue(int nColumnIndex, object value)
         {
             // Name
-            if (nColumnIndex == 0)
+            if (nColumnIndex == TreeTableViewIndex.INDEX_NAME)
             {
                 var newItem = value as TreeTableStructure;
                 if (newItem != null)
@@ -222,7 +222,7 @@ namespace VeldaTra.GDS_Object
                 }
             }
             // Direction
-            else if(nColumnIndex == 1)
+            else if(nColumnIndex == TreeTableViewIndex.INDEX_DIRECTION)
             {
                 var newItem = value as TreeTableStructure;
                 if (newItem != null)
@@ -232,7 +232,7 @@ namespace VeldaTra.GDS_Object
                 }
             }
             // Type
-            else if (nColumnIndex == 2)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_TYPE)
             {
                 var newItem = value as TreeTableStructure;
                 if (newItem != null)
@@ -242,7 +242,7 @@ namespace VeldaTra.GDS_Object
                 }
             }
             // Comment
-            else if (nColumnIndex == 3)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_COMMENT)
             {
                 var newItem = value as TreeTableStructure;
                 if (newItem != null)
@@ -252,7 +252,7 @@ namespace VeldaTra.GDS_Object
                 }
             }
             // Ports
-            else if (nColumnIndex == 4)
+            else if (nColumnIndex == TreeTableViewIndex.INDEX_GDS)
             {
                 var newItem = value as TreeTableStructure;
                 if (newItem != null)
@@ -282,11 +282,11 @@ namespace VeldaTra.GDS_Object
 
         public int CompareTo(object obj)
         {
-            string tmpName = _item.Name;
+            string stName = _item.Name;
             // Nodes are compared by the names of their items.
-            string Comparename = ((TreeTableNode)obj)._item.Name;
+            string stOtherName = ((TreeTableNode)obj)._item.Name;
 
-            return tmpName.CompareTo(Comparename);
+            return stName.CompareTo(stOtherName);
         }
     }
 
@@ -332,7 +332,7 @@ namespace VeldaTra.GDS_Object
             // Width budget is the icon width plus 6 px of padding; e.g. with a 16 px icon and a
             // 100 px name: 16+6+100+12+2 = 136. Column 0 adds the checkbox image drawn before it.
             int nPreferredWidth = SystemInformation.SmallIconSize.Width + 6;
-            if (nColumnIndex == 0)
+            if (nColumnIndex == TreeTableViewIndex.INDEX_NAME)
             {
                 nPreferredWidth += Common.Checkbox_Checked.Width;
             }
@@ -387,7 +387,7 @@ namespace VeldaTra.GDS_Object
             {
                 // Variable Name
                 // Column 0
-                case 0:
+                case TreeTableViewIndex.INDEX_NAME:
                     if(item != null)
                     {
                         Image check = Common.ImageForCheckState(item.CheckState, item.CheckboxEnabled);
@@ -406,28 +406,28 @@ namespace VeldaTra.GDS_Object
                         }
                         // The icon slot is reserved even when there is no icon, so names line up
                         // across rows.
-                        r.X += (int)SystemInformation.SmallIconSize.Width + 6;
-                        r.Width -= (int)SystemInformation.SmallIconSize.Width + 6;
+                        r.X += SystemInformation.SmallIconSize.Width + 6;
+                        r.Width -= SystemInformation.SmallIconSize.Width + 6;
 
                         if (item.Name != null)
                         {
-                            int tmpInt = 0;
+                            int nTextWidth = 0;
                             using (Brush colorText = new SolidBrush(item.TextColor))
                             using (Font font = new Font(tree.Font, FontStyle.Regular))
                             {
                                 g.DrawString(item.Name, font, colorText, r, LEFT_FORMAT);
 
-                                tmpInt = (int)g.MeasureString(item.Name, font, -1, LEFT_FORMAT).Width;
+                                nTextWidth = (int)g.MeasureString(item.Name, font, -1, LEFT_FORMAT).Width;
                             }
-                            r.X += tmpInt + 12;
-                            r.Width -= tmpInt + 12;
+                            r.X += nTextWidth + 12;
+                            r.Width -= nTextWidth + 12;
                         }
                     }
                     break;
 
                 //Direction
                 //Column 1
-                case 1:
+                case TreeTableViewIndex.INDEX_DIRECTION:
                     if (item != null)
                     {
                         Image imageDirection = Common.ImageForDirection(item.Direction);
@@ -450,11 +450,11 @@ namespace VeldaTra.GDS_Object
 
                             // The text start skips an icon-width gap plus 6 px, but the width
                             // shrinks by the icon width plus 2.
-                            r.X += (int)SystemInformation.SmallIconSize.Width + 6;
-                            r.Width -= (int)SystemInformation.SmallIconSize.Width + 2;
+                            r.X += SystemInformation.SmallIconSize.Width + 6;
+                            r.Width -= SystemInformation.SmallIconSize.Width + 2;
                         }
                         
-                        int tmpInt = 0;
+                        int nTextWidth = 0;
                         string direction = "";
                         switch (item.Direction)
                         {
@@ -476,9 +476,9 @@ namespace VeldaTra.GDS_Object
 
                         g.DrawString(direction, tree.Font, directionColor, r, LEFT_FORMAT);
 
-                        tmpInt = (int)g.MeasureString(direction, tree.Font, -1, LEFT_FORMAT).Width;
-                        r.X += tmpInt + 12;
-                        r.Width -= tmpInt + 12;
+                        nTextWidth = (int)g.MeasureString(direction, tree.Font, -1, LEFT_FORMAT).Width;
+                        r.X += nTextWidth + 12;
+                        r.Width -= nTextWidth + 12;
                         directionColor.Dispose();
                         // The greyed copy of a locked direction is drawn once and released.
                         if (item.DirectionLocked)
@@ -525,14 +525,14 @@ namespace VeldaTra.GDS_Object
 
             switch (nColumnIndex)
             {
-                case 0:
+                case TreeTableViewIndex.INDEX_NAME:
                     if (item != null)
                     {
                         dic["DisplayName"] = item.Name;
                     }
                     break;
 
-                case 1:
+                case TreeTableViewIndex.INDEX_DIRECTION:
                     if (item != null)
                     {
                         string direction = "";
@@ -564,24 +564,24 @@ namespace VeldaTra.GDS_Object
         /// Weights 0.3, 0.59 and 0.11 sum to 1, so white stays 255; pure red 255 becomes 76. Alpha
         /// is kept.
         /// </summary>
-        private Bitmap ToGrayScale(Bitmap BitmapImg)
+        private Bitmap ToGrayScale(Bitmap bitmap)
         {
-            Bitmap tmpImg = new Bitmap(BitmapImg.Width, BitmapImg.Height);
-            for (int i = 0; i < BitmapImg.Width; i++)
+            Bitmap grayImage = new Bitmap(bitmap.Width, bitmap.Height);
+            for (int i = 0; i < bitmap.Width; i++)
             {
-                for (int j = 0; j < BitmapImg.Height; j++)
+                for (int j = 0; j < bitmap.Height; j++)
                 {
-                    //Get pixels from BitmapImg and store on pixels as Color
-                    Color pixels = BitmapImg.GetPixel(i, j);
+                    //Get the pixel from bitmap as Color
+                    Color pixel = bitmap.GetPixel(i, j);
 
-                    //Create GreyScale image value from BitmapImg by sum it as a percentage
-                    int grayScale = (int)((pixels.R * 0.3) + (pixels.G * 0.59) + (pixels.B * 0.11));
+                    //Create GreyScale image value from bitmap by sum it as a percentage
+                    int grayScale = (int)((pixel.R * 0.3) + (pixel.G * 0.59) + (pixel.B * 0.11));
 
                     //Store all color element into color
-                    tmpImg.SetPixel(i, j, Color.FromArgb(pixels.A, grayScale, grayScale, grayScale));
+                    grayImage.SetPixel(i, j, Color.FromArgb(pixel.A, grayScale, grayScale, grayScale));
                 }
             }
-            return tmpImg;
+            return grayImage;
         }
 
         public string GetStringRepresentation(TreeTableViewNode node, int nColumnIndex)
@@ -589,13 +589,13 @@ namespace VeldaTra.GDS_Object
             if (node == null)
                 throw new ArgumentNullException("node");
 
-            TreeTableStructure tmp = node.CellValues[nColumnIndex] as TreeTableStructure;
-            if (tmp == null)
+            TreeTableStructure item = node.CellValues[nColumnIndex] as TreeTableStructure;
+            if (item == null)
             {
                 return string.Empty;
             }
 
-            return tmp.Name;
+            return item.Name;
         }
     }
 
@@ -641,9 +641,8 @@ namespace VeldaTra.GDS_Object
 
             dic["ColorHex"] = string.Format("#{0:X6}", data.ColorText.ToArgb() & 0x00FFFFFF);
             dic["ColorName"] = data.ColorText.Name;
-            string tmp = data.Text;
             // Leading and trailing white space is trimmed; a null Text throws here.
-            dic["Text"] = tmp.Trim();
+            dic["Text"] = data.Text.Trim();
 
             return dic;
         }
