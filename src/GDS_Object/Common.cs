@@ -100,12 +100,11 @@ namespace VeldaTra.GDS_Object
         }
 
         /// <summary>
-        /// Despite the parameter name, this maps a VarDirection. None and unknown values give null,
-        /// so callers must accept a missing image.
+        /// None and unknown values give null, so callers must accept a missing image.
         /// </summary>
-        internal static Image ImageForDirection(VarDirection checkState)
+        internal static Image ImageForDirection(VarDirection direction)
         {
-            switch(checkState)
+            switch(direction)
             {
                 case VarDirection.Input:
                     return VarDirection_Input;
@@ -139,10 +138,10 @@ namespace VeldaTra.GDS_Object
         private bool _bActivated;
         private readonly int _nSequenceNumber;
 
-        public CrossRefNode(ICrossReferenceNode baseNode, int SequenceNumber)
+        public CrossRefNode(ICrossReferenceNode baseNode, int nSequenceNumber)
         {
             _baseNode = baseNode;
-            _nSequenceNumber = SequenceNumber;
+            _nSequenceNumber = nSequenceNumber;
         }
 
         private ISignature _signature

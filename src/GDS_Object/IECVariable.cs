@@ -22,7 +22,7 @@ namespace VeldaTra.GDS_Object
         private string _orgName;
 
         /// <summary>
-        /// The ArEA of a io variable in the provider application (Address information in hex AREA:OFFSET)
+        /// The area of an io variable in the provider application (Address information in hex AREA:OFFSET)
         /// </summary>
         [StorageVersion("0.0.0.6")]
         [StorageDefaultValue("")]

@@ -17,11 +17,11 @@ namespace VeldaTra.GDS_Object
             TreeTableStructure structure = node.CellValues[nModelColumnIndex] as TreeTableStructure;
             if (structure != null)
             {
-                Control control2 = base.BeginEdit(node, nModelColumnIndex, cImmediate, ref bEditComplete);
+                Control control = base.BeginEdit(node, nModelColumnIndex, cImmediate, ref bEditComplete);
                 // The original structure rides on the control's Tag so AcceptEdit can reuse its
                 // icon.
-                control2.Tag = structure;
-                return control2;
+                control.Tag = structure;
+                return control;
             }
             return null;
         }
@@ -30,12 +30,12 @@ namespace VeldaTra.GDS_Object
         {
             if (control.Tag is TreeTableStructure)
             {
-                TreeTableStructure tag = (TreeTableStructure) control.Tag;
-                if (tag.Icon != null)
+                TreeTableStructure structure = (TreeTableStructure) control.Tag;
+                if (structure.Icon != null)
                 {
                     // The edit result keeps only name and icon; direction, check state and the
                     // text fields are reset to defaults.
-                    return new TreeTableStructure(this.ConvertFromString(control.Text, tag.Name.GetType()).ToString(), tag.Icon, VarDirection.None, CheckState.Unchecked, "", "", "", false);
+                    return new TreeTableStructure(this.ConvertFromString(control.Text, structure.Name.GetType()).ToString(), structure.Icon, VarDirection.None, CheckState.Unchecked, "", "", "", false);
                 }
             }
             return null;

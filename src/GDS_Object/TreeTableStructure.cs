@@ -14,12 +14,12 @@ namespace VeldaTra.GDS_Object
         /// Direction defaults to None and the checkbox to unchecked; text starts black and the
         /// checkbox starts enabled.
         /// </summary>
-        public TreeTableStructure(string stName, Icon icon, VarDirection iDirection = VarDirection.None, 
+        public TreeTableStructure(string stName, Icon icon, VarDirection direction = VarDirection.None, 
             CheckState checkState = CheckState.Unchecked, string stType = "", string stComment = "", string stGDS = "", bool bDirectionLocked= false)
         {
             Name = stName;
             Icon = icon;
-            Direction = iDirection;
+            Direction = direction;
             CheckState = checkState;
             VarType = stType;
             Comment = stComment;

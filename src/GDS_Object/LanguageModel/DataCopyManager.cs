@@ -16,7 +16,7 @@ namespace VeldaTra.GDS_Object.LanguageModel
         internal const string CHECK_SUM_START = "typedef struct _hxshared_rdata {";
         internal const string CHECK_SUM_END = "} hxshared_wdata;";
 
-        private static DataCopyManager s_DataSharingVariableManager;
+        private static DataCopyManager s_instance;
 
         private DataCopyManager()
         {
@@ -26,15 +26,15 @@ namespace VeldaTra.GDS_Object.LanguageModel
         {
             get
             {
-                if (s_DataSharingVariableManager == null)
+                if (s_instance == null)
                 {
-                    s_DataSharingVariableManager = new DataCopyManager();
+                    s_instance = new DataCopyManager();
                 }
-                return s_DataSharingVariableManager;
+                return s_instance;
             }
         }
 
-        internal StringBuilder CreateDecleration(string stObjectName)
+        internal StringBuilder CreateDeclaration(string stObjectName)
         {
             StringBuilder builder = new StringBuilder();
             builder.AppendLine("{attribute 'hide'}");
@@ -54,7 +54,7 @@ namespace VeldaTra.GDS_Object.LanguageModel
         /// Builds the ST body for one direction: begin the transfer, copy each checked variable of
         /// that direction, then end the transfer.
         /// </summary>
-        internal StringBuilder CreateStCode(List<TreeTableParentChilds> TreeTableParentChildrenList, VarDirection direction)
+        internal StringBuilder CreateStCode(List<TreeTableParentChilds> treeTableParentChildrenList, VarDirection direction)
         {
             StringBuilder builder = new StringBuilder();
             builder.AppendLine("{ST_IMPLEMENTATION}");
@@ -84,35 +84,35 @@ namespace VeldaTra.GDS_Object.LanguageModel
             builder.AppendLine("\tRETURN;");
             builder.AppendLine("END_IF");
             builder.AppendLine();
-            foreach (TreeTableParentChilds childs in TreeTableParentChildrenList)
+            foreach (TreeTableParentChilds parentChilds in treeTableParentChildrenList)
             {
-                foreach (GDSIOObject obj2 in childs.Children)
+                foreach (GDSIOObject ioObject in parentChilds.Children)
                 {
                     // Variables of the other direction are skipped, so one list can feed both the
                     // read and the write program.
-                    if (obj2.Variable.Direction == direction)
+                    if (ioObject.Variable.Direction == direction)
                     {
-                        if (obj2.checkState == CheckState.Checked)
+                        if (ioObject.checkState == CheckState.Checked)
                         {
-                            builder.AppendLine("{IF defined (variable: " + obj2.ParentObjectName + "." + obj2.Variable.OrgName + ")}");
-                            switch (obj2.Variable.Direction)
+                            builder.AppendLine("{IF defined (variable: " + ioObject.ParentObjectName + "." + ioObject.Variable.OrgName + ")}");
+                            switch (ioObject.Variable.Direction)
                             {
                                 case VarDirection.Input:
                                 {
-                                    string str = "ADR(" + obj2.ParentObjectName + "." + obj2.Variable.OrgName + ")";
-                                    builder.AppendLine("//Input IEC Datatype: " + obj2.Variable.Type);
-                                    builder.AppendLine("pbDest := " + str + "; ");
+                                    string stAddress = "ADR(" + ioObject.ParentObjectName + "." + ioObject.Variable.OrgName + ")";
+                                    builder.AppendLine("//Input IEC Datatype: " + ioObject.Variable.Type);
+                                    builder.AppendLine("pbDest := " + stAddress + "; ");
                                     // Offset and Size are taken as given; they must match the
                                     // shared layout of the runtime component.
-                                    builder.AppendLine("CmpVeldaTra.CopyInputData(pInputData := pbDest, Offset := " + obj2.Variable.Offset.ToString() + ", Size := " + obj2.Variable.DataSize.ToString() + ");");
+                                    builder.AppendLine("CmpVeldaTra.CopyInputData(pInputData := pbDest, Offset := " + ioObject.Variable.Offset.ToString() + ", Size := " + ioObject.Variable.DataSize.ToString() + ");");
                                     break;
                                 }
                                 case VarDirection.Output:
                                 {
-                                    string str2 = "ADR(" + obj2.ParentObjectName + "." + obj2.Variable.OrgName + ")";
-                                    builder.AppendLine("//Output IEC Datatype: " + obj2.Variable.Type);
-                                    builder.AppendLine("pbSrc := " + str2 + ";");
-                                    builder.AppendLine("CmpVeldaTra.CopyOutputData(pOutputData := pbSrc, Offset := " + obj2.Variable.Offset.ToString() + ", Size := " + obj2.Variable.DataSize.ToString() + ");");
+                                    string stAddress = "ADR(" + ioObject.ParentObjectName + "." + ioObject.Variable.OrgName + ")";
+                                    builder.AppendLine("//Output IEC Datatype: " + ioObject.Variable.Type);
+                                    builder.AppendLine("pbSrc := " + stAddress + ";");
+                                    builder.AppendLine("CmpVeldaTra.CopyOutputData(pOutputData := pbSrc, Offset := " + ioObject.Variable.Offset.ToString() + ", Size := " + ioObject.Variable.DataSize.ToString() + ");");
                                     break;
                                 }
                             }
@@ -146,13 +146,13 @@ namespace VeldaTra.GDS_Object.LanguageModel
         /// Hashes only the block from CHECK_SUM_START to CHECK_SUM_END, so edits outside that
         /// struct do not change the result.
         /// </summary>
-        public string createFileHash(string fileName)
+        public string CreateFileHash(string fileName)
         {
             using (AuthFileStream stream = new AuthFileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    StringBuilder str = new StringBuilder();
+                    StringBuilder builder = new StringBuilder();
 
                     string line;
                     // Skips lines up to the start marker; if it is missing, line ends as null and
@@ -163,17 +163,17 @@ namespace VeldaTra.GDS_Object.LanguageModel
 
                     do
                     {
-                        str.Append(line);
+                        builder.Append(line);
                         line = reader.ReadLine();
                     } while (line != null && line != CHECK_SUM_END);
                     // Appends the end marker too; line breaks are dropped, so reflowing the block
                     // changes the hash.
-                    str.Append(line);
+                    builder.Append(line);
 
                     SHA256CryptoServiceProvider sha256 = new SHA256CryptoServiceProvider();
                     // Hashes UTF-16 bytes, so the value differs from a hash of the file's own
                     // bytes.
-                    Stream inStream = new MemoryStream(Encoding.Unicode.GetBytes(str.ToString()));
+                    Stream inStream = new MemoryStream(Encoding.Unicode.GetBytes(builder.ToString()));
                     var checksum = sha256.ComputeHash(inStream);
                     sha256.Clear();
                     // Result is lower-case hex without separators, 64 characters for SHA-256.

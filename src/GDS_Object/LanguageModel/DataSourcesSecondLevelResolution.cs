@@ -18,20 +18,20 @@ namespace VeldaTra.GDS_Object.LanguageModel
         /// Tuple items are title, version, company and default namespace; "*" as version accepts
         /// any installed version.
         /// </summary>
-        private readonly Dictionary<string, Tuple<string, string, string, string>> s_dictResolutions = new Dictionary<string, Tuple<string, string, string, string>> { 
+        private readonly Dictionary<string, Tuple<string, string, string, string>> _dictResolutions = new Dictionary<string, Tuple<string, string, string, string>> { 
             { 
                 "CmpVeldaTra", 
                 Tuple.Create<string, string, string, string>("CmpVeldaTra", "*", "CODESYS GmbH", "CmpVeldaTra") 
             } 
         };
 
-        public string ResolvePlaceholder(ITargetSettings tarset, Guid typeGuidFirstLevelResolver, string stPlaceholderName, string stDefaultLibrary, out string stDefaultNamespace)
+        public string ResolvePlaceholder(ITargetSettings targetSettings, Guid typeGuidFirstLevelResolver, string stPlaceholderName, string stDefaultLibrary, out string stDefaultNamespace)
         {
-            string str;
-            return this.ResolvePlaceholder(tarset, typeGuidFirstLevelResolver, stPlaceholderName, stDefaultLibrary,out stDefaultNamespace, out str);
+            string stResolutionInfo;
+            return this.ResolvePlaceholder(targetSettings, typeGuidFirstLevelResolver, stPlaceholderName, stDefaultLibrary,out stDefaultNamespace, out stResolutionInfo);
         }
 
-        public string ResolvePlaceholder(ITargetSettings tarset, Guid typeGuidFirstLevelResolver, string stPlaceholderName, string stDefaultLibrary, out string stDefaultNamespace, out string stResolutionInfo)
+        public string ResolvePlaceholder(ITargetSettings targetSettings, Guid typeGuidFirstLevelResolver, string stPlaceholderName, string stDefaultLibrary, out string stDefaultNamespace, out string stResolutionInfo)
         {
             stDefaultNamespace = null;
             stResolutionInfo = null;
@@ -40,7 +40,7 @@ namespace VeldaTra.GDS_Object.LanguageModel
                 return null;
             }
             Tuple<string, string, string, string> tuple;
-            if (this.s_dictResolutions.TryGetValue(stPlaceholderName, out tuple))
+            if (this._dictResolutions.TryGetValue(stPlaceholderName, out tuple))
             {
                 stDefaultNamespace = tuple.Item4;
                 // The format string has no placeholder, so the assembly version argument never

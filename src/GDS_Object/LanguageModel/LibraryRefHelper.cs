@@ -40,7 +40,7 @@ namespace VeldaTra.GDS_Object.LanguageModel
         {
             try
             {
-                IManagedLibraryRepository ar_repositoryOut;
+                IManagedLibraryRepository repository;
                 string[] stsCurrentLibs = APEnvironment.LibraryLoader.GetReferencedLibraries(nProjectHandle, guidApp, null, null);
                 bool bExactMatch;
                 // A match means same title and company; bExactMatch also needs the same version.
@@ -53,11 +53,11 @@ namespace VeldaTra.GDS_Object.LanguageModel
                     IManagedLibrary managedLibrary;
                     if (stCurrentlyResolved != null)
                     {
-                        managedLibrary = APEnvironment.ManagedLibraryMgr.FindLibrary(stCurrentlyResolved, out ar_repositoryOut);
+                        managedLibrary = APEnvironment.ManagedLibraryMgr.FindLibrary(stCurrentlyResolved, out repository);
                     }
                     else
                     {
-                        managedLibrary = APEnvironment.ManagedLibraryMgr.FindLibrary(stLibraryName, out ar_repositoryOut);
+                        managedLibrary = APEnvironment.ManagedLibraryMgr.FindLibrary(stLibraryName, out repository);
                     }
 
                     if (managedLibrary != null)
@@ -74,8 +74,8 @@ namespace VeldaTra.GDS_Object.LanguageModel
                     }
 
                     // prompt user
-                    var projectName = APEnvironment.ObjectMgr.GetFullName(nProjectHandle, guidApp);
-                    string stPrompt = string.Format(Properties.Resources.Prompt_UpdateLibrary, stTitle, stVersion, projectName);
+                    var applicationName = APEnvironment.ObjectMgr.GetFullName(nProjectHandle, guidApp);
+                    string stPrompt = string.Format(Properties.Resources.Prompt_UpdateLibrary, stTitle, stVersion, applicationName);
                     // The dialog key and stVersion let the message service remember the answer per
                     // library version.
                     if (APEnvironment.MessageService.Prompt(stPrompt, PromptChoice.YesNo, PromptResult.Yes, "DataSharing.Object.UpdateLibrary", stVersion) == PromptResult.No)
