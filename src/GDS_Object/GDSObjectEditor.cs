@@ -954,8 +954,8 @@ namespace VeldaTra.GDS_Object
                     if (viewNode.Parent == null)
                     {
                         GDSObject gdsObject = GetObjectToModify().Object as GDSObject;
-                        TreeTableNode selectedObjectNode = _treeTableView.GetModelNode(viewNode) as TreeTableNode;
-                        gdsObject.TreeTableParentChildrenList.Find(_parentObjectName => _parentObjectName.ParentName == selectedObjectNode._item.Name).Expanded = viewNode.Expanded;
+                        TreeTableNode modelNode = _treeTableView.GetModelNode(viewNode) as TreeTableNode;
+                        gdsObject.TreeTableParentChildrenList.Find(entry => entry.ParentName == modelNode._item.Name).Expanded = viewNode.Expanded;
                     }
                 }
             }
@@ -982,8 +982,8 @@ namespace VeldaTra.GDS_Object
                 {
                     if (viewNode.Parent == null)
                     {
-                        TreeTableNode selectedObjectNode = _treeTableView.GetModelNode(viewNode) as TreeTableNode;
-                        TreeTableParentChilds parentChilds = gdsObject.TreeTableParentChildrenList.Find(_parentObjectName => _parentObjectName.ParentName == selectedObjectNode._item.Name);
+                        TreeTableNode modelNode = _treeTableView.GetModelNode(viewNode) as TreeTableNode;
+                        TreeTableParentChilds parentChilds = gdsObject.TreeTableParentChildrenList.Find(entry => entry.ParentName == modelNode._item.Name);
                         if (parentChilds != null && parentChilds.Expanded)
                         {
                             viewNode.Expand();
@@ -1098,8 +1098,8 @@ namespace VeldaTra.GDS_Object
             }
             int nColumnIndex;
             _treeTableView.GetFocusedNode(out nColumnIndex);
-            // Only the direction column (index 1) offers the menu.
-            if (nColumnIndex == 1)
+            // Only the direction column offers the menu.
+            if (nColumnIndex == TreeTableViewIndex.INDEX_DIRECTION)
             {
                 ContextMenuStrip contextMenu = new ContextMenuStrip();
                 ToolStripMenuItem inputItem = new ToolStripMenuItem("Input");
@@ -1128,8 +1128,8 @@ namespace VeldaTra.GDS_Object
             {
                 GDSObject gdsObject = GetObjectToModify().Object as GDSObject;
                 return gdsObject.TreeTableParentChildrenList
-                    .Find(_parentObjectName => _parentObjectName.ParentName == (objectNode.Parent as TreeTableNode)._item.Name)
-                    .Children.Find(_parentObjectName => _parentObjectName.Variable.OrgName == objectNode._item.Name)
+                    .Find(entry => entry.ParentName == (objectNode.Parent as TreeTableNode)._item.Name)
+                    .Children.Find(child => child.Variable.OrgName == objectNode._item.Name)
                     .Variable.DirectionLocked;
             }
             catch
@@ -1145,7 +1145,7 @@ namespace VeldaTra.GDS_Object
             return false;
         }
 
-        private void SetMultiselectDirection(VarDirection MultiSelectVarDirection)
+        private void SetMultiselectDirection(VarDirection direction)
         {
             try
             {
@@ -1159,18 +1159,18 @@ namespace VeldaTra.GDS_Object
                     if (node.Parent != null)
                     {
                         ioObject = gdsObject.TreeTableParentChildrenList
-                            .Find(_parentObjectName => _parentObjectName.ParentName == (node.Parent as TreeTableNode)._item.Name)
-                            .Children.Find(_parentObjectName => _parentObjectName.Variable.OrgName == node._item.Name);
+                            .Find(entry => entry.ParentName == (node.Parent as TreeTableNode)._item.Name)
+                            .Children.Find(child => child.Variable.OrgName == node._item.Name);
                         // Each row is tested on its own, so a mixed selection changes only the
                         // unlocked rows.
                         if (!ioObject.Variable.DirectionLocked)
                         {
-                            node._item.Direction = MultiSelectVarDirection;
+                            node._item.Direction = direction;
                             node._item.TextColor = GetTextColorForDirection(node._item.Direction);
-                            ioObject.Variable.Direction = MultiSelectVarDirection;
+                            ioObject.Variable.Direction = direction;
                             // Clearing the direction also unchecks the item, which keeps the rule
                             // that a checked item has a direction.
-                            if (MultiSelectVarDirection == VarDirection.None)
+                            if (direction == VarDirection.None)
                             {
                                 node._item.CheckState = CheckState.Unchecked;
                                 ioObject.checkState = CheckState.Unchecked;
@@ -1230,7 +1230,7 @@ namespace VeldaTra.GDS_Object
             {
                 return;
             }
-            Rectangle cellBounds = viewNode.GetBounds(0, CellBoundsPortion.Label);
+            Rectangle cellBounds = viewNode.GetBounds(TreeTableViewIndex.INDEX_NAME, CellBoundsPortion.Label);
             // The checkbox hit area is the first 20 pixels of the first column's label, at full
             // row height.
             Rectangle checkboxBounds = new Rectangle(cellBounds.X, cellBounds.Y, 20, cellBounds.Height);
@@ -1279,8 +1279,8 @@ namespace VeldaTra.GDS_Object
                             // Model items are matched to view rows by parent name and variable
                             // name. Find takes the first match, so names must be unique within
                             // their level to hit the right item.
-                            parentChilds = gdsObject.TreeTableParentChildrenList.Find(_parentObjectName => _parentObjectName.ParentName == (objNode.Parent as TreeTableNode)._item.Name);
-                            ioObject = parentChilds.Children.Find(_parentObjectName => _parentObjectName.Variable.OrgName == objNode._item.Name);
+                            parentChilds = gdsObject.TreeTableParentChildrenList.Find(entry => entry.ParentName == (objNode.Parent as TreeTableNode)._item.Name);
+                            ioObject = parentChilds.Children.Find(child => child.Variable.OrgName == objNode._item.Name);
                             ioObject.checkState = clickedCheckState;
                             setCheckedStateSync(false, parentChilds, objNode, ioObject);
                             // Runs after the toggle. An item that has just been checked but has no
@@ -1294,7 +1294,7 @@ namespace VeldaTra.GDS_Object
                         }
                         else if (!ShowOnlyUnconfigured && !ShowOnlyConfigured)
                         {
-                            parentChilds = gdsObject.TreeTableParentChildrenList.Find(_parentObjectName => _parentObjectName.ParentName == objNode._item.Name);
+                            parentChilds = gdsObject.TreeTableParentChildrenList.Find(entry => entry.ParentName == objNode._item.Name);
                             setCheckedStateSync(true, parentChilds, objNode, null);
                         }
                     }
@@ -1315,23 +1315,23 @@ namespace VeldaTra.GDS_Object
             }
         }
 
-        private void setCheckedStateSync(bool parent = false, TreeTableParentChilds TTParentChild = null, TreeTableNode treeTableNode = null, GDSIOObject child = null)
+        private void setCheckedStateSync(bool bParent = false, TreeTableParentChilds parentChilds = null, TreeTableNode treeTableNode = null, GDSIOObject child = null)
         {
-            if (TTParentChild == null)
+            if (parentChilds == null)
             {
                 return;
             }
-            if (parent)
+            if (bParent)
             {
                 int nChildIndex;
                 // Indeterminate counts as unchecked here, so a partly checked group is first
                 // checked completely and a second click clears it.
-                if (TTParentChild.checkState == CheckState.Unchecked || TTParentChild.checkState == CheckState.Indeterminate)
+                if (parentChilds.checkState == CheckState.Unchecked || parentChilds.checkState == CheckState.Indeterminate)
                 {
                     nChildIndex = 0;
-                    TTParentChild.checkState = CheckState.Checked;
-                    treeTableNode._item.CheckState = TTParentChild.checkState;
-                    foreach (GDSIOObject ioObject in TTParentChild.Children)
+                    parentChilds.checkState = CheckState.Checked;
+                    treeTableNode._item.CheckState = parentChilds.checkState;
+                    foreach (GDSIOObject ioObject in parentChilds.Children)
                     {
                         ioObject.checkState = CheckState.Checked;
                         // View children are fetched by their position in the model's full Children
@@ -1348,12 +1348,12 @@ namespace VeldaTra.GDS_Object
                         nChildIndex++;
                     }
                 }
-                else if (TTParentChild.checkState == CheckState.Checked)
+                else if (parentChilds.checkState == CheckState.Checked)
                 {
                     nChildIndex = 0;
-                    TTParentChild.checkState = CheckState.Unchecked;
-                    treeTableNode._item.CheckState = TTParentChild.checkState;
-                    foreach (GDSIOObject ioObject in TTParentChild.Children)
+                    parentChilds.checkState = CheckState.Unchecked;
+                    treeTableNode._item.CheckState = parentChilds.checkState;
+                    foreach (GDSIOObject ioObject in parentChilds.Children)
                     {
                         ioObject.checkState = CheckState.Unchecked;
                         (treeTableNode.GetChild(nChildIndex) as TreeTableNode)._item.CheckState = ioObject.checkState;
@@ -1365,21 +1365,21 @@ namespace VeldaTra.GDS_Object
             {
                 child.checkState = CheckState.Checked;
                 treeTableNode._item.CheckState = child.checkState;
-                if (TTParentChild.checkState == CheckState.Unchecked || TTParentChild.checkState == CheckState.Indeterminate)
+                if (parentChilds.checkState == CheckState.Unchecked || parentChilds.checkState == CheckState.Indeterminate)
                 {
-                    TTParentChild.checkState = CheckState.Checked;
-                    (treeTableNode.Parent as TreeTableNode)._item.CheckState = TTParentChild.checkState;
+                    parentChilds.checkState = CheckState.Checked;
+                    (treeTableNode.Parent as TreeTableNode)._item.CheckState = parentChilds.checkState;
                 }
                 // The parent first takes the child's new state, then drops to Indeterminate if any
                 // sibling still differs. Example: with three children, checking the last unchecked
                 // one leaves the parent Checked; if one stays unchecked, the parent becomes
                 // Indeterminate.
-                foreach (GDSIOObject sibling in TTParentChild.Children)
+                foreach (GDSIOObject sibling in parentChilds.Children)
                 {
                     if (sibling.checkState == CheckState.Unchecked)
                     {
-                        TTParentChild.checkState = CheckState.Indeterminate;
-                        (treeTableNode.Parent as TreeTableNode)._item.CheckState = TTParentChild.checkState;
+                        parentChilds.checkState = CheckState.Indeterminate;
+                        (treeTableNode.Parent as TreeTableNode)._item.CheckState = parentChilds.checkState;
                     }
                 }
             }
@@ -1387,19 +1387,19 @@ namespace VeldaTra.GDS_Object
             {
                 child.checkState = CheckState.Unchecked;
                 treeTableNode._item.CheckState = child.checkState;
-                if (TTParentChild.checkState == CheckState.Checked || TTParentChild.checkState == CheckState.Indeterminate)
+                if (parentChilds.checkState == CheckState.Checked || parentChilds.checkState == CheckState.Indeterminate)
                 {
-                    TTParentChild.checkState = CheckState.Unchecked;
-                    (treeTableNode.Parent as TreeTableNode)._item.CheckState = TTParentChild.checkState;
+                    parentChilds.checkState = CheckState.Unchecked;
+                    (treeTableNode.Parent as TreeTableNode)._item.CheckState = parentChilds.checkState;
                 }
                 // Mirrors the check case: any sibling that is still checked makes the parent
                 // Indeterminate instead of Unchecked.
-                foreach (GDSIOObject sibling in TTParentChild.Children)
+                foreach (GDSIOObject sibling in parentChilds.Children)
                 {
                     if (sibling.checkState == CheckState.Checked)
                     {
-                        TTParentChild.checkState = CheckState.Indeterminate;
-                        (treeTableNode.Parent as TreeTableNode)._item.CheckState = TTParentChild.checkState;
+                        parentChilds.checkState = CheckState.Indeterminate;
+                        (treeTableNode.Parent as TreeTableNode)._item.CheckState = parentChilds.checkState;
                     }
                 }
             }
@@ -1515,16 +1515,16 @@ namespace VeldaTra.GDS_Object
                 TreeTableNode objectNode = _treeTableView.GetModelNode(args.Node) as TreeTableNode;
                 int nColumnIndex;
                 _treeTableView.GetFocusedNode(out nColumnIndex);
-                // Column 1 is the direction column; double-clicks elsewhere change nothing.
-                if (nColumnIndex == 1)
+                // Double-clicks outside the direction column change nothing.
+                if (nColumnIndex == TreeTableViewIndex.INDEX_DIRECTION)
                 {
                     GDSIOObject ioObject = null;
                     GDSObject gdsObject = GetObjectToModify().Object as GDSObject;
                     if (objectNode.Parent != null)
                     {
                         ioObject = gdsObject.TreeTableParentChildrenList
-                            .Find(_parentObjectName => _parentObjectName.ParentName == (objectNode.Parent as TreeTableNode)._item.Name)
-                            .Children.Find(_parentObjectName => _parentObjectName.Variable.OrgName == objectNode._item.Name);
+                            .Find(entry => entry.ParentName == (objectNode.Parent as TreeTableNode)._item.Name)
+                            .Children.Find(child => child.Variable.OrgName == objectNode._item.Name);
                     }
                     if (ioObject.Variable.DirectionLocked)
                     {
@@ -1553,9 +1553,9 @@ namespace VeldaTra.GDS_Object
         /// <summary>
         /// Unknown directions fall back to the normal color.
         /// </summary>
-        private Color GetTextColorForDirection(VarDirection CurrentDirection)
+        private Color GetTextColorForDirection(VarDirection currentDirection)
         {
-            switch (CurrentDirection)
+            switch (currentDirection)
             {
                 case VarDirection.None:
                     return NodeColor.Normal;
@@ -1571,9 +1571,9 @@ namespace VeldaTra.GDS_Object
         /// <summary>
         /// None→Input, Input→Output, Output→Input; any other value maps to None.
         /// </summary>
-        private VarDirection GetNewDirection(VarDirection CurrentDirection)
+        private VarDirection GetNewDirection(VarDirection currentDirection)
         {
-            switch (CurrentDirection)
+            switch (currentDirection)
             {
                 case VarDirection.None:
                     return VarDirection.Input;
