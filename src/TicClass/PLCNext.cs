@@ -17,7 +17,7 @@ namespace VeldaTra.TicClass
         /// <summary>
         /// Module ident number in hex digits without the "16#" prefix.
         /// </summary>
-        public string DevicID { get; set; } = string.Empty;
+        public string DeviceID { get; set; } = string.Empty;
 
         /// <summary>
         /// Process data length in bits: the larger of input and output.

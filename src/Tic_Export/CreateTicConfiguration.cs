@@ -115,7 +115,7 @@ namespace VeldaTra.Tic_Export
             _3S.CoDeSys.DeviceObject.IDeviceObject device = APEnvironment.ObjectMgr.GetObjectToRead(nProjectHandle, moduleGuid)?.Object as _3S.CoDeSys.DeviceObject.IDeviceObject;
 
             // fetch data from device
-            byte[] array = null;
+            byte[] arrRecordData = null;
             if (device != null)
             {
                 // iterate over the connectors
@@ -130,7 +130,7 @@ namespace VeldaTra.Tic_Export
                             var recordData = connector.HostParameterSet.GetParameter(PLCNextConstants.RECORDDATA)?.SubElements["RecordData"]?.Value;
                             if (!string.IsNullOrEmpty(recordData))
                             {
-                                array = ConvertStringToArray(recordData);
+                                arrRecordData = ConvertStringToArray(recordData);
                             }
                         }
 
@@ -141,7 +141,7 @@ namespace VeldaTra.Tic_Export
                             {
                                 // The IEC hex prefix "16#" is removed, so "16#00A0" is stored as
                                 // "00A0".
-                                module.DevicID = moduleIdent.Replace("16#", "");
+                                module.DeviceID = moduleIdent.Replace("16#", "");
                             }
                         }
 
@@ -185,12 +185,12 @@ namespace VeldaTra.Tic_Export
             module.Paras.Add(para);
 
             // handle record data, if some present
-            if (array != null)
+            if (arrRecordData != null)
             {
                 LSortedList<uint, PLCNextPara> paraSortedList = new LSortedList<uint, PLCNextPara>();
                 // The first two bytes hold the entry count, big-endian: bytes 0x00,0x03 give 3
                 // entries, read from byte 2 on. Record data of a single byte holds no entry.
-                int nNbrValues = array.Length > 1 ? (array[0] * 256 + array[1]) : 0;
+                int nNbrValues = arrRecordData.Length > 1 ? (arrRecordData[0] * 256 + arrRecordData[1]) : 0;
                 int nIdx = 2;
                 for (int i = 0; i < nNbrValues; ++i)
                 {
@@ -198,33 +198,33 @@ namespace VeldaTra.Tic_Export
                     int nLngthValue = 0;
                     // An entry is read only while at least three bytes remain from nIdx. If fewer
                     // remain, or its value runs past the end, the entry is skipped.
-                    if (array.Length > nIdx + 2)
+                    if (arrRecordData.Length > nIdx + 2)
                     {
                         // A non-zero third byte marks a long entry: two-byte big-endian index,
                         // then a one-byte length. Bytes 0x01,0x2C,0x02 give index 300 with length
                         // 2.
-                        if (array[nIdx + 2] > 0)
+                        if (arrRecordData[nIdx + 2] > 0)
                         {
-                            nIdxValue = (uint)(array[nIdx] * 256 + array[nIdx + 1]);
-                            nLngthValue = array[nIdx + 2];
+                            nIdxValue = (uint)(arrRecordData[nIdx] * 256 + arrRecordData[nIdx + 1]);
+                            nLngthValue = arrRecordData[nIdx + 2];
                             nIdx += 3;
                         }
                         else
                         {
-                            nIdxValue = array[nIdx];
-                            nLngthValue = array[nIdx + 1];
+                            nIdxValue = arrRecordData[nIdx];
+                            nLngthValue = arrRecordData[nIdx + 1];
                             nIdx += 2;
                         }
                     }
 
-                    if (nLngthValue > 0 && nIdx + nLngthValue <= array.Length)
+                    if (nLngthValue > 0 && nIdx + nLngthValue <= arrRecordData.Length)
                     {
                         string stValue = "";
                         // Each value byte becomes two uppercase hex digits, so bytes 0x0A,0xFF
                         // give "0AFF".
                         for (int j = 0; j < nLngthValue; ++j)
                         {
-                            stValue += array[nIdx].ToString("X").PadLeft(2, '0');
+                            stValue += arrRecordData[nIdx].ToString("X").PadLeft(2, '0');
                             ++nIdx;
                         }
                         para = new PLCNextPara();
@@ -287,7 +287,7 @@ namespace VeldaTra.Tic_Export
 
         internal static void CollectPorts(int nNodeId, PLCNextFrame frame, _3S.CoDeSys.DeviceObject.IDataElement4 dataElement, string stParamPath)
         {
-            if (dataElement.HasBaseType == true)
+            if (dataElement.HasBaseType)
             {
                 PLCNextPort port = new PLCNextPort();
                 port.NodeId = nNodeId.ToString();
@@ -676,7 +676,7 @@ namespace VeldaTra.Tic_Export
                     // and with no output channels slot 1 does.
                     io.EL = new E[2];
                     E iopart = new E();
-                    int iFrame = 1;
+                    int iPort = 1;
                     if (liInChannels.Count > 0)
                     {
                         io.EL[0] = iopart;
@@ -707,9 +707,8 @@ namespace VeldaTra.Tic_Export
                         foreach (var item in liInChannels)
                         {
                             portPart = new E();
-                            // iFrame starts at 1 and is used here as the port index, so input
-                            // ports fill slots 0 to count - 1.
-                            ioPortPart.EL[iFrame - 1] = portPart;
+                            // iPort starts at 1, so input ports fill slots 0 to count - 1.
+                            ioPortPart.EL[iPort - 1] = portPart;
                             portPart.n = "IO:Port";
                             portPart.AL = new A[5];
 
@@ -750,7 +749,7 @@ namespace VeldaTra.Tic_Export
                             }
                             portPart.AL[4].Item = v;
 
-                            iFrame++;
+                            iPort++;
                         }
                     }
 
@@ -824,8 +823,8 @@ namespace VeldaTra.Tic_Export
                             portPart.AL[4].Item = v;
 
                             i++;
-                            // iFrame keeps counting here, but output slots are indexed by i.
-                            iFrame++;
+                            // iPort keeps counting here, but output slots are indexed by i.
+                            iPort++;
                         }
                     }
                     xs.Serialize(writer, config);
@@ -1010,8 +1009,8 @@ namespace VeldaTra.Tic_Export
 
                     // Slot 0 holds an empty program group list and slot 1 holds the port list.
                     comp.Items = new object[2];
-                    var para = new ProgramGroupListDefinition();
-                    comp.Items[0] = para;
+                    var programGroupList = new ProgramGroupListDefinition();
+                    comp.Items[0] = programGroupList;
                     var portList = new PortListDefinition();
                     comp.Items[1] = portList;
 
@@ -1021,28 +1020,28 @@ namespace VeldaTra.Tic_Export
                     var ports = new PortDefinition[liInChannels.Count + liOutChannels.Count];
                     portList.Port = ports;
 
-                    var nIndex2 = 0;
+                    var nPortIndex = 0;
 
                     for (var i = 0; i < liInChannels.Count; ++i)
                     {
                         var current = liInChannels[i];
-                        ports[nIndex2] = new PortDefinition();
-                        ports[nIndex2].name = GetComponentPortName(0 , current.PortName);
-                        ports[nIndex2].type = current.GetComponentPortType();
-                        ports[nIndex2].attributes = "Input";
-                        ports[nIndex2].dimensions = current.GetPortDimension().ToString();
-                        ++nIndex2;
+                        ports[nPortIndex] = new PortDefinition();
+                        ports[nPortIndex].name = GetComponentPortName(0 , current.PortName);
+                        ports[nPortIndex].type = current.GetComponentPortType();
+                        ports[nPortIndex].attributes = "Input";
+                        ports[nPortIndex].dimensions = current.GetPortDimension().ToString();
+                        ++nPortIndex;
                     }
 
                     for (var i = 0; i < liOutChannels.Count; ++i)
                     {
                         var current = liOutChannels[i];
-                        ports[nIndex2] = new PortDefinition();
-                        ports[nIndex2].name = GetComponentPortName(0, current.PortName);
-                        ports[nIndex2].type = current.GetComponentPortType();
-                        ports[nIndex2].attributes = "Output";
-                        ports[nIndex2].dimensions = current.GetPortDimension().ToString();
-                        ++nIndex2;
+                        ports[nPortIndex] = new PortDefinition();
+                        ports[nPortIndex].name = GetComponentPortName(0, current.PortName);
+                        ports[nPortIndex].type = current.GetComponentPortType();
+                        ports[nPortIndex].attributes = "Output";
+                        ports[nPortIndex].dimensions = current.GetPortDimension().ToString();
+                        ++nPortIndex;
                     }
                     xs.Serialize(writer, config);
                 }
