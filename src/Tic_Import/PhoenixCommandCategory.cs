@@ -177,14 +177,14 @@ namespace VeldaTra.Tic_Import
                         }
 
                         // Importer
-                        var source = TicImporter.ImportTicFile(ticFilesPath, out string plcLogicHandle, out string downloadMethodHandle, out string downloadMethodSpaceHandle);
+                        var source = TicImporter.ImportTicFile(ticFilesPath, out string stFieldBusName, out string stPouDeclaration, out string stPouCode);
                         // An empty result means the importer produced no source, and nothing is
                         // created in the project.
                         if (source == string.Empty)
                         {
                             return;
                         }
-                        if (plcLogicHandle == null)
+                        if (stFieldBusName == null)
                         {
                             APEnvironment.Engine.MessageService.Error(Properties.Resources.NoComponentNameFound);
                             return;
@@ -194,7 +194,7 @@ namespace VeldaTra.Tic_Import
                         int projectHandle = APEnvironment.Engine.Projects.PrimaryProject.Handle;
                         var instanceGVL = APEnvironment.CreateGVLObject();
                         ((ITextVarDeclObject)instanceGVL.Interface).TextDocument.Text = source;
-                        Guid gvlObjectGuid = TicImporter.AddObject(instanceGVL, projectHandle, ((IOnlineApplicationObject)GetSelectedApplicationObject()).ApplicationGuid, plcLogicHandle);
+                        Guid gvlObjectGuid = TicImporter.AddObject(instanceGVL, projectHandle, ((IOnlineApplicationObject)GetSelectedApplicationObject()).ApplicationGuid, stFieldBusName);
                         // An empty Guid means the list could not be added. The download program is
                         // then never created.
                         if (gvlObjectGuid == Guid.Empty)
@@ -204,7 +204,7 @@ namespace VeldaTra.Tic_Import
 
                         // The download program name is the component name plus a fixed suffix. It
                         // is stored on the list so the two stay paired.
-                        string downloadMethodHandleFullPath = plcLogicHandle + Strings.DownloadPRG_Suffix;
+                        string stNameDownloadProgram = stFieldBusName + Strings.DownloadPRG_Suffix;
                         IMetaObject gvlObject = null;
                         try
                         {
@@ -215,11 +215,11 @@ namespace VeldaTra.Tic_Import
 
                             // gvl properties
                             gvlObject.AddProperty(new GVLObjectProperty());
-                            IObjectProperty gvlObjectProperty = gvlObject.GetProperty(GVL_OBJECT_PROPERTY_GUID);
+                            IObjectProperty gvlObjectProperty = gvlObject.GetProperty(GVLObjectProperty.Guid);
                             ((GVLObjectProperty)gvlObjectProperty).ConfigFiles = configFilesData;
                             ((GVLObjectProperty)gvlObjectProperty).ConfigFileNames = configFilesFilenames;
-                            ((GVLObjectProperty)gvlObjectProperty).DownloadProgram = downloadMethodHandleFullPath;
-                            ((GVLObjectProperty)gvlObjectProperty).DownloadProgramGuid = TicImporter.CreateDownloadPou(projectHandle, ((IOnlineApplicationObject)GetSelectedApplicationObject()).ApplicationGuid, downloadMethodHandleFullPath, downloadMethodHandle, downloadMethodSpaceHandle);
+                            ((GVLObjectProperty)gvlObjectProperty).DownloadProgram = stNameDownloadProgram;
+                            ((GVLObjectProperty)gvlObjectProperty).DownloadProgramGuid = TicImporter.CreateDownloadPou(projectHandle, ((IOnlineApplicationObject)GetSelectedApplicationObject()).ApplicationGuid, stNameDownloadProgram, stPouDeclaration, stPouCode);
 
                             // build properties
                             IBuildProperty2 buildPropertyToModify = gvlObject.GetProperty(GUID_BUILDPROPERTY) as IBuildProperty2;
@@ -258,8 +258,6 @@ namespace VeldaTra.Tic_Import
             }
 
             static readonly Guid GUID_BUILDPROPERTY = new Guid("{24568A24-C491-472c-A21F-EE5D33859FAB}");
-
-            static readonly Guid GVL_OBJECT_PROPERTY_GUID = new Guid("{0EA308FE-F346-4BEE-B8C6-A83CF92D5D0A}");
 
             static bool IsApplicationSelected()
             {
