@@ -108,7 +108,7 @@ namespace VeldaTra.Tic_Import
                     {
                         Messages.WriteError(Properties.Resources.NoValidBusCycleTask, nHandle);
                         var message = new CompilerMessage(Properties.Resources.NoValidBusCycleTask, Severity.Warning, nHandle);
-                        APEnvironment.MessageStorage.AddMessage(ComponentManager.Singleton.CreateInstance<IMessageCategory>(new Guid("{97f48d64-a2a3-4856-b640-75c046e37ea9}")), message);
+                        APEnvironment.MessageStorage.AddMessage(ComponentManager.Singleton.CreateInstance<IMessageCategory>(GUID_BUILDMESSAGECATEGORY), message);
                         return false;
                     }
                     // Only the first device under the application is checked; any later device is
@@ -132,7 +132,7 @@ namespace VeldaTra.Tic_Import
 
         private void OnObjectRemoving(object sender, ObjectCancelEventArgs e)
         {
-            var projectGuid = APEnvironment.Engine.Projects.PrimaryProject.ActiveApplication;
+            var applicationGuid = APEnvironment.Engine.Projects.PrimaryProject.ActiveApplication;
 
             foreach (var prop in APEnvironment.ObjectMgr.GetObjectToRead(e.ProjectHandle, e.ObjectGuid).Properties)
             {
@@ -142,7 +142,7 @@ namespace VeldaTra.Tic_Import
                     {
                         // The task configuration must be set up for the active application before
                         // the download program can be taken out.
-                        APEnvironment.TaskConfigUtilities.Initialize2(e.ProjectHandle, projectGuid);
+                        APEnvironment.TaskConfigUtilities.Initialize2(e.ProjectHandle, applicationGuid);
                         APEnvironment.TaskConfigUtilities.RemovePou(gvlObjectProperty.DownloadProgram, false);
                         // The program object may already be gone, so it is only removed if it
                         // still exists.
@@ -391,8 +391,8 @@ namespace VeldaTra.Tic_Import
             }
             // The user decides whether to replace the existing object; No returns an empty guid
             // and adds nothing.
-            var resultOfObjectOverwritting = APEnvironment.Engine.MessageService.Prompt(string.Format(Properties.Resources.OverridePrompt, stObjectName), PromptChoice.YesNo, PromptResult.Yes);
-            if (resultOfObjectOverwritting == PromptResult.Yes)
+            var resultOfObjectOverwriting = APEnvironment.Engine.MessageService.Prompt(string.Format(Properties.Resources.OverridePrompt, stObjectName), PromptChoice.YesNo, PromptResult.Yes);
+            if (resultOfObjectOverwriting == PromptResult.Yes)
             {
                 APEnvironment.ObjectMgr.RemoveObject(projectHandle, objectGuid);
                 // The replacement keeps the old object's guid, so references by guid stay valid.
@@ -427,25 +427,25 @@ namespace VeldaTra.Tic_Import
             TIC ExtractXmlValues(XmlNode xmlNode)
             {
                 TIC xmlTicObject = new TIC();
-                foreach (XmlNode nodeA0Al in xmlNode.ChildNodes)
+                foreach (XmlNode childNode in xmlNode.ChildNodes)
                 {
-                    switch (nodeA0Al.Name)
+                    switch (childNode.Name)
                     {
                         case "AL":
                             // Once name and endianness are both known, later AL nodes are skipped,
                             // so the first values found win.
                             if (stFieldBusName == string.Empty || stEndianness == string.Empty)
                             {
-                                foreach (XmlNode nodeA1 in nodeA0Al.ChildNodes)
+                                foreach (XmlNode attributeNode in childNode.ChildNodes)
                                 {
-                                    switch (nodeA1.Attributes?[0].Value)
+                                    switch (attributeNode.Attributes?[0].Value)
                                     {
                                         //Read in stFieldBusName and stEndianness
                                         case "ComponentName":
-                                            stFieldBusName = nodeA1.FirstChild.InnerText;
+                                            stFieldBusName = attributeNode.FirstChild.InnerText;
                                             break;
                                         case "Endianness":
-                                            stEndianness = nodeA1.FirstChild.InnerText;
+                                            stEndianness = attributeNode.FirstChild.InnerText;
                                             break;
                                     }
                                 }
@@ -454,21 +454,21 @@ namespace VeldaTra.Tic_Import
                             break;
                         case "EL":
                         {
-                            foreach (XmlNode nodeTT in nodeA0Al.ChildNodes)
+                            foreach (XmlNode elementNode in childNode.ChildNodes)
                             {
                                 // The first IO:Frames element found builds the result; later
                                 // elements are still walked but their result is dropped.
-                                if (nodeTT.Attributes?[0].Value == "IO:Frames" && xmlTicObject.E == null)
+                                if (elementNode.Attributes?[0].Value == "IO:Frames" && xmlTicObject.E == null)
                                 {
-                                    xmlTicObject = ExtractIoFramesAndBuildStandardizedTicObject(nodeTT);
+                                    xmlTicObject = ExtractIoFramesAndBuildStandardizedTicObject(elementNode);
                                 }
                                 if (xmlTicObject.E != null)
                                 {
-                                    ExtractXmlValues(nodeTT);
+                                    ExtractXmlValues(elementNode);
                                 }
                                 else
                                 {
-                                    xmlTicObject = ExtractXmlValues(nodeTT);
+                                    xmlTicObject = ExtractXmlValues(elementNode);
                                 }
                             }
 
@@ -497,30 +497,30 @@ namespace VeldaTra.Tic_Import
             standardxmlTicObject.E.AL[0].n = xmlNodeAlNameNodeId.Attributes?[0].Value;
             standardxmlTicObject.E.AL[0].Item = new V();
             ((V)standardxmlTicObject.E.AL[0].Item).Value = xmlNodeAlNameNodeId.FirstChild.InnerText;
-            XmlNode xmlNodeIoFrameLE = xmlE.LastChild;
-            standardxmlTicObject.E.EL = new E[xmlNodeIoFrameLE.ChildNodes.Count];
+            XmlNode xmlNodeIoFrameEL = xmlE.LastChild;
+            standardxmlTicObject.E.EL = new E[xmlNodeIoFrameEL.ChildNodes.Count];
 
-            for (int i = 0; i < xmlNodeIoFrameLE.ChildNodes.Count; i++)
+            for (int i = 0; i < xmlNodeIoFrameEL.ChildNodes.Count; i++)
             {
-                XmlNode xmlIfE = xmlNodeIoFrameLE.ChildNodes.Item(i);
-                var xmlIOfEAll = xmlIfE?.FirstChild;
-                E xmlIOfEObject = new E();
-                standardxmlTicObject.E.EL[i] = xmlIOfEObject;
-                xmlIOfEObject.n = xmlIfE?.Attributes?[0].Value;
-                xmlIOfEObject.AL = new A[xmlIOfEAll.ChildNodes.Count];
-                for (int j = 0; j < xmlIOfEAll.ChildNodes.Count; j++)
+                XmlNode xmlIoFrameE = xmlNodeIoFrameEL.ChildNodes.Item(i);
+                var xmlIoFrameEAll = xmlIoFrameE?.FirstChild;
+                E xmlIoFrameEObject = new E();
+                standardxmlTicObject.E.EL[i] = xmlIoFrameEObject;
+                xmlIoFrameEObject.n = xmlIoFrameE?.Attributes?[0].Value;
+                xmlIoFrameEObject.AL = new A[xmlIoFrameEAll.ChildNodes.Count];
+                for (int j = 0; j < xmlIoFrameEAll.ChildNodes.Count; j++)
                 {
-                    xmlIOfEObject.AL[j] = new A();
-                    xmlIOfEObject.AL[j].n = xmlIOfEAll.ChildNodes[j].Attributes?[0].Value;
-                    xmlIOfEObject.AL[j].Item = new V();
-                    ((V)xmlIOfEObject.AL[j].Item).Value = xmlIOfEAll.ChildNodes.Item(j)?.InnerText;
+                    xmlIoFrameEObject.AL[j] = new A();
+                    xmlIoFrameEObject.AL[j].n = xmlIoFrameEAll.ChildNodes[j].Attributes?[0].Value;
+                    xmlIoFrameEObject.AL[j].Item = new V();
+                    ((V)xmlIoFrameEObject.AL[j].Item).Value = xmlIoFrameEAll.ChildNodes.Item(j)?.InnerText;
                 }
 
                 // Only the first child is read, as the frame holds a single IO:Port element.
-                var xmlIoPortE = xmlIfE.LastChild.ChildNodes.Item(0); // has only one item. <E n="IO:Port">
+                var xmlIoPortE = xmlIoFrameE.LastChild.ChildNodes.Item(0); // has only one item. <E n="IO:Port">
                 var xmlIoPortEObject = new E();
-                xmlIOfEObject.EL = new E[1];
-                xmlIOfEObject.EL[0] = xmlIoPortEObject;
+                xmlIoFrameEObject.EL = new E[1];
+                xmlIoFrameEObject.EL[0] = xmlIoPortEObject;
                 xmlIoPortEObject.n = xmlIoPortE.Attributes[0].Value;
                 var xmlIoPortEAll = xmlIoPortE.FirstChild;
                 var xmlIoPortEAllFirst = xmlIoPortEAll.FirstChild;
@@ -531,7 +531,7 @@ namespace VeldaTra.Tic_Import
                     xmlIoPortEObject.AL[k] = new A();
                     xmlIoPortEObject.AL[k].n = xmlIoPortEAll.ChildNodes[k].Attributes?[0].Value;
                     xmlIoPortEObject.AL[k].Item = new V();
-                    ((V)xmlIoPortEObject.AL[k].Item).Value = xmlIfE.FirstChild.ChildNodes.Item(k)?.InnerText;
+                    ((V)xmlIoPortEObject.AL[k].Item).Value = xmlIoFrameE.FirstChild.ChildNodes.Item(k)?.InnerText;
                 }
 
                 //bits like <!-- Bitpositions: 1.0, -->
@@ -606,7 +606,7 @@ namespace VeldaTra.Tic_Import
                     // A file that cannot be read is reported and skipped, like a missing one.
                     fileTextFromTic = File.ReadAllText(filePath);
                 }
-                catch (FileNotFoundException _)
+                catch (FileNotFoundException)
                 {
                     Messages.WriteWarning(string.Format(Properties.Resources.FileNotFound, filePath), APEnvironment.Engine.Projects.PrimaryProject.Handle);
                     continue;
@@ -623,18 +623,18 @@ namespace VeldaTra.Tic_Import
                 if (fileTextFromTic != null)
                 {
                     xmlDocument.LoadXml(fileTextFromTic);
-                    var stringArray = ParseXmlToTic(xmlDocument, out var tic);
+                    var fieldBusNameAndEndianness = ParseXmlToTic(xmlDocument, out var tic);
                     // Name and endianness are taken from the first file that provides them.
-                    if (string.IsNullOrEmpty(stFieldBusName) && stringArray[0] != null)
+                    if (string.IsNullOrEmpty(stFieldBusName) && fieldBusNameAndEndianness[0] != null)
                     {
                         // The fieldbus name becomes a variable and program prefix, so '.' and ':'
                         // are replaced by '_'.
-                        stFieldBusName = CheckForInvalidCharacters(stringArray[0]);
+                        stFieldBusName = CheckForInvalidCharacters(fieldBusNameAndEndianness[0]);
                     }
 
-                    if (string.IsNullOrEmpty(stEndianness) && stringArray[1] != null)
+                    if (string.IsNullOrEmpty(stEndianness) && fieldBusNameAndEndianness[1] != null)
                     {
-                        stEndianness = stringArray[1];
+                        stEndianness = fieldBusNameAndEndianness[1];
                     }
 
                     if (tic.E == null) continue;
@@ -649,12 +649,12 @@ namespace VeldaTra.Tic_Import
                     // Collects the FrameId of each frame once per IO:Port it holds, so the frame
                     // id list lines up with the per-port lists.
                     var frameIds = tic.E.EL
-                        .SelectMany(ioFrame => ioFrame.AL, (ioFrame, port) => new { ioFrame, port })
-                        .Where(b => b.port.n == "FrameId")
+                        .SelectMany(ioFrame => ioFrame.AL, (ioFrame, frameAttribute) => new { ioFrame, frameAttribute })
+                        .Where(b => b.frameAttribute.n == "FrameId")
                         .SelectMany(b => b.ioFrame.EL, (b, ioPorts) => new { b, ioPorts })
                         .SelectMany(b => b.ioPorts.EL, (b, ioPort) => new { b, ioPort })
                         .Where(b => b.ioPort.n == "IO:Port")
-                        .Select(b => b.b.b.port.Item);
+                        .Select(b => b.b.b.frameAttribute.Item);
                     foreach (V item in frameIds)
                     {
                         _ioPortFrameIds.Add(item.Value);
@@ -735,28 +735,28 @@ namespace VeldaTra.Tic_Import
                     {
                         try
                         {
-                            foreach (var gvl in tic.E.EL.SelectMany(ioFrame => ioFrame.EL, (ioFrame, ioPorts) => new { ioFrame, ioPorts }).SelectMany(framePorts => framePorts.ioPorts.EL, (framePorts, ioPort) => ioPort.AL))
+                            foreach (var portAttributes in tic.E.EL.SelectMany(ioFrame => ioFrame.EL, (ioFrame, ioPorts) => new { ioFrame, ioPorts }).SelectMany(framePorts => framePorts.ioPorts.EL, (framePorts, ioPort) => ioPort.AL))
                             {
                                 var bAttributeFound = false;
-                                foreach (var attributeType in gvl)
+                                foreach (var attribute in portAttributes)
                                 {
-                                    if (attributeType.n == stKeyWord)
+                                    if (attribute.n == stKeyWord)
                                     {
                                         if (stKeyWord == "Name")
                                         {
-                                            listWithValues.Add(CheckForInvalidCharacters(((V)attributeType.Item).Value));
+                                            listWithValues.Add(CheckForInvalidCharacters(((V)attribute.Item).Value));
                                         }
                                         if (stKeyWord == "DataType")
                                         {
-                                            listWithValues.Add(ConvertPortType(((V)attributeType.Item).Value, gvl));
+                                            listWithValues.Add(ConvertPortType(((V)attribute.Item).Value, portAttributes));
                                         }
                                         if (stKeyWord == "Offset")
                                         {
-                                            listWithValues.Add(MakeSureItIsDecimalNumber(((V)attributeType.Item).Value));
+                                            listWithValues.Add(MakeSureItIsDecimalNumber(((V)attribute.Item).Value));
                                         }
                                         if (stKeyWord == "Length")
                                         {
-                                            listWithValues.Add(MakeSureItIsDecimalNumber(((V)attributeType.Item).Value));
+                                            listWithValues.Add(MakeSureItIsDecimalNumber(((V)attribute.Item).Value));
                                         }
 
                                         bAttributeFound = true;
@@ -768,7 +768,7 @@ namespace VeldaTra.Tic_Import
                                 {
                                     listWithValues.Add("");
                                     var stPortName = "";
-                                    foreach (var eachA in gvl)
+                                    foreach (var eachA in portAttributes)
                                     {
                                         if (eachA.n == "Name")
                                         {
@@ -779,7 +779,7 @@ namespace VeldaTra.Tic_Import
                                     }
                                     if (stPortName == string.Empty)
                                     {
-                                        foreach (var eachA in gvl)
+                                        foreach (var eachA in portAttributes)
                                         {
                                             if (eachA.n == "NodeId")
                                             {
@@ -1139,8 +1139,8 @@ namespace VeldaTra.Tic_Import
                         {
                             // Bit numbers below 10 get a leading zero, e.g. bit 3 is written as
                             // .03.
-                            var stBitOffset = ioPort.Bits[k].BitOffset >= 10 ? "" : "0";
-                            functionCallOutputs += string.Format("\t{0}.{1} := BIT_TO_BOOL({2}.{3}.{4}{5});\n", stCurrentFieldBusName, ioPort.Bits[k].Name, stCurrentFieldBusName, ioPort.Name, stBitOffset, ioPort.Bits[k].BitOffset);
+                            var stLeadingZero = ioPort.Bits[k].BitOffset >= 10 ? "" : "0";
+                            functionCallOutputs += string.Format("\t{0}.{1} := BIT_TO_BOOL({2}.{3}.{4}{5});\n", stCurrentFieldBusName, ioPort.Bits[k].Name, stCurrentFieldBusName, ioPort.Name, stLeadingZero, ioPort.Bits[k].BitOffset);
                         }
                         break;
                 }
@@ -1203,8 +1203,8 @@ namespace VeldaTra.Tic_Import
                 {
                     // A fixed length is the number after the word, e.g. Octetstring4 gives
                     // ARRAY[1..4] OF BYTE; a bad number leaves the text unchanged with a warning.
-                    short tempShort = short.Parse(stTypeAsString.Substring(stTypeAsString.IndexOf(stFixedLengthOctetstring, StringComparison.Ordinal) + stFixedLengthOctetstring.Length));
-                    stTypeAsString = $"ARRAY[1..{tempShort}] OF BYTE";
+                    short nOctets = short.Parse(stTypeAsString.Substring(stTypeAsString.IndexOf(stFixedLengthOctetstring, StringComparison.Ordinal) + stFixedLengthOctetstring.Length));
+                    stTypeAsString = $"ARRAY[1..{nOctets}] OF BYTE";
                 }
                 catch (Exception)
                 {
