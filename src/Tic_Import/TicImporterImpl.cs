@@ -683,11 +683,11 @@ namespace VeldaTra.Tic_Import
                             _ioPortNames[i] = _ioPortNames[i].Replace("~",string.Empty);
                         }
 
-                        // A port whose next neighbour starts inside its own byte range (offset at
-                        // or past this one and below offset plus length) is treated as a
-                        // container, and every following port in that range becomes one of its
-                        // bits.
-                        if (i + 1 < _ioPortNames.Count && _ioPortOffsets[i + 1] != string.Empty &&
+                        // A port whose next neighbour in the same frame starts inside its own
+                        // byte range (offset at or past this one and below offset plus length) is
+                        // treated as a container, and every following port of the frame in that
+                        // range becomes one of its bits.
+                        if (i + 1 < _ioPortNames.Count && _ioPortOffsets[i + 1] != string.Empty && _ioPortFrameIds[i + 1] == _ioPortFrameIds[i] &&
                             float.Parse(_ioPortOffsets[i + 1], CultureInfo.InvariantCulture) >= float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) &&
                             float.Parse(_ioPortOffsets[i + 1], CultureInfo.InvariantCulture) < float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) + float.Parse(_ioPortSizes[i], CultureInfo.InvariantCulture))
                         {
@@ -710,7 +710,7 @@ namespace VeldaTra.Tic_Import
                                 // to a container.
                                 bits.Add(new IoPortNode(_ioPortNames[j], _ioPortDatatypes[j], _ioPortOffsets[j], _ioPortSizes[j], _ioPortFrameIds[j], bits, iBitOffset));
                                 j++;
-                            } while (j < _ioPortNames.Count && _ioPortOffsets[j] != string.Empty && float.Parse(_ioPortOffsets[j], CultureInfo.InvariantCulture) >= float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) && float.Parse(_ioPortOffsets[j], CultureInfo.InvariantCulture) < float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) + float.Parse(_ioPortSizes[i], CultureInfo.InvariantCulture));
+                            } while (j < _ioPortNames.Count && _ioPortOffsets[j] != string.Empty && _ioPortFrameIds[j] == _ioPortFrameIds[i] && float.Parse(_ioPortOffsets[j], CultureInfo.InvariantCulture) >= float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) && float.Parse(_ioPortOffsets[j], CultureInfo.InvariantCulture) < float.Parse(_ioPortOffsets[i], CultureInfo.InvariantCulture) + float.Parse(_ioPortSizes[i], CultureInfo.InvariantCulture));
                             // The container keeps only the whole-byte part of its offset and size;
                             // the bit part is carried by the bit nodes.
                             _ioPorts.Add(new IoPortNode(_ioPortNames[i], _ioPortDatatypes[i], _ioPortOffsets[i].Split('.')[0], _ioPortSizes[i].Split('.')[0], _ioPortFrameIds[i], bits, 0));

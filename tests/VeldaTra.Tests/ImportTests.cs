@@ -55,18 +55,20 @@ namespace VeldaTra.Tests
         }
 
         [Fact]
-        public void ImportTicFile_PacksBits_OctetstringsAsByteArrays_ReportsBadFrameIdAndType()
+        public void ImportTicFile_PacksBitsWithinTheirFrame_OctetstringsAsByteArrays_ReportsBadFrameIdAndType()
         {
             TestHost.NewProject();
             string stFolder = WriteTicFolder();
             File.WriteAllText(Path.Combine(stFolder, "Bad.tic"), Tic(Frame("SIDE", Port("Lost", "Unsigned8", "0.0", "1.0"))));
-            string stList = TicImporter.ImportTicFile(new List<string> { Path.Combine(stFolder, "Axl.tic"), Path.Combine(stFolder, "Bad.tic") }, out _, out _, out string stCode);
+            File.WriteAllText(Path.Combine(stFolder, "One.tic"), Tic(Frame("IN", Port("Out8", "Unsigned8", "0.0", "1.0")), Frame("OUT", Port("In8", "Unsigned8", "0.0", "1.0"))));
+            string stList = TicImporter.ImportTicFile(new List<string> { Path.Combine(stFolder, "Axl.tic"), Path.Combine(stFolder, "Bad.tic"), Path.Combine(stFolder, "One.tic") }, out _, out _, out string stCode);
 
             Assert.Contains("Arp_Io_Axl.Status := CmpVeldaTra.BIT_AS_BYTE(B00 := Arp_Io_Axl.Bit0, B01 := 0, B02 := 0, B03 := Arp_Io_Axl.Bit3, B04 := 0, B05 := 0, B06 := 0, B07 := 0);\n" +
                 "\tpbDest := ADR(Arp_Io_Axl.Status);", stCode);
             Assert.Contains("Data : ARRAY[1..4] OF BYTE;", stList);
             Assert.Contains("Raw : ARRAY[1..6] OF BYTE;", stList);
             Assert.DoesNotContain("Lost", stList);
+            Assert.Contains("In8 : USINT; //IN", stList);
             string[] texts = Texts(VeldaTraMessageCategory.Instance);
             Assert.Contains(string.Format(Resources.InvalidFrameId, "SIDE"), texts);
             Assert.Contains(string.Format(Resources.DataTypeNotSupported, "Float128"), texts);
