@@ -1328,16 +1328,15 @@ namespace VeldaTra.GDS_Object
                 // checked completely and a second click clears it.
                 if (parentChilds.checkState == CheckState.Unchecked || parentChilds.checkState == CheckState.Indeterminate)
                 {
-                    nChildIndex = 0;
                     parentChilds.checkState = CheckState.Checked;
                     treeTableNode._item.CheckState = parentChilds.checkState;
                     foreach (GDSIOObject ioObject in parentChilds.Children)
                     {
                         ioObject.checkState = CheckState.Checked;
-                        // View children are fetched by their position in the model's full Children
-                        // list. This only matches while every child is shown, which is why the
-                        // parent checkbox is disabled while a filter is active.
-                        TreeTableNode childNode = treeTableNode.GetChild(nChildIndex) as TreeTableNode;
+                        // View children are looked up by name, as a column sort may have put them
+                        // in another order. Every child must be shown, which is why the parent
+                        // checkbox is disabled while a filter is active.
+                        TreeTableNode childNode = Enumerable.Range(0, treeTableNode.ChildCount).Select(i => treeTableNode.GetChild(i) as TreeTableNode).First(node => node._item.Name == ioObject.Variable.OrgName);
                         if (ioObject.Variable.Direction == VarDirection.None && ioObject.checkState == CheckState.Checked)
                         {
                             ioObject.Variable.Direction = VarDirection.Input;
@@ -1345,7 +1344,6 @@ namespace VeldaTra.GDS_Object
                             childNode._item.TextColor = GetTextColorForDirection(VarDirection.Input);
                         }
                         childNode._item.CheckState = ioObject.checkState;
-                        nChildIndex++;
                     }
                 }
                 else if (parentChilds.checkState == CheckState.Checked)

@@ -128,11 +128,18 @@ namespace VeldaTra.Tests
         }
 
         [Fact]
-        public void CheckingAVariableWithoutDirection_GivesItInput()
+        public void CheckingAVariableOrASortedParent_GivesThoseWithoutDirectionInput()
         {
             Click("bEnable", 0);
             Assert.Equal(new object[] { CheckState.Checked, VarDirection.Input }, new object[] { Stored("GVL.bEnable").checkState, Stored("GVL.bEnable").Variable.Direction });
             Assert.Equal(VarDirection.Input, Item(Row("bEnable")).Direction);
+
+            Click("nSpeed", 1, MouseButtons.Left, 2);
+            Click("nSpeed", 1, MouseButtons.Left, 2);
+            Mouse("Down", MouseButtons.Left, 1, new Point(20, 2));
+            Mouse("Up", MouseButtons.Left, 1, new Point(20, 2));
+            Click("GVL", 0);
+            Assert.All(StoredParent("GVL").Children, child => Assert.Equal(child.Variable.OrgName + ":" + child.Variable.Direction, child.Variable.OrgName + ":" + Item(Row(child.Variable.OrgName)).Direction));
         }
 
         [Fact]
