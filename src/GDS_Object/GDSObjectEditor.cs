@@ -230,7 +230,7 @@ namespace VeldaTra.GDS_Object
                 gdsObject.TicExportPath = string.Empty;
                 // An empty stored path means the default: the project folder plus the project name
                 // without extension. Example: C:\Plc\Line1.project gives C:\Plc\Line1.
-                tbFolderPath.Text = System.IO.Path.GetDirectoryName(APEnvironment.Engine.Projects.PrimaryProject.Path.ToString()) + "\\" + System.IO.Path.GetFileNameWithoutExtension(APEnvironment.Engine.Projects.PrimaryProject.Path);
+                tbFolderPath.Text = System.IO.Path.GetDirectoryName(APEnvironment.Engine.Projects.PrimaryProject.Path) + "\\" + System.IO.Path.GetFileNameWithoutExtension(APEnvironment.Engine.Projects.PrimaryProject.Path);
             }
             catch
             {
@@ -324,7 +324,7 @@ namespace VeldaTra.GDS_Object
                 // Setting Checked below raises cbAutoExportOnBuild_CheckedChanged.
                 if (gdsObject.TicExportPath == string.Empty)
                 {
-                    tbFolderPath.Text = System.IO.Path.GetDirectoryName(APEnvironment.Engine.Projects.PrimaryProject.Path.ToString()) + "\\" + System.IO.Path.GetFileNameWithoutExtension(APEnvironment.Engine.Projects.PrimaryProject.Path);
+                    tbFolderPath.Text = System.IO.Path.GetDirectoryName(APEnvironment.Engine.Projects.PrimaryProject.Path) + "\\" + System.IO.Path.GetFileNameWithoutExtension(APEnvironment.Engine.Projects.PrimaryProject.Path);
                 }
                 else
                 {
@@ -1657,7 +1657,7 @@ namespace VeldaTra.GDS_Object
             {
                 GDSObject gdsObject = GetObjectToModify().Object as GDSObject;
                 gdsObject.TicExportPath = string.Empty;
-                tbFolderPath.Text = System.IO.Path.GetDirectoryName(APEnvironment.Engine.Projects.PrimaryProject.Path.ToString()) + "\\" + System.IO.Path.GetFileNameWithoutExtension(APEnvironment.Engine.Projects.PrimaryProject.Path);
+                tbFolderPath.Text = System.IO.Path.GetDirectoryName(APEnvironment.Engine.Projects.PrimaryProject.Path) + "\\" + System.IO.Path.GetFileNameWithoutExtension(APEnvironment.Engine.Projects.PrimaryProject.Path);
             }
             catch
             {

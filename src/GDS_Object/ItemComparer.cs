@@ -59,8 +59,8 @@ namespace VeldaTra.GDS_Object
                     y = item2.Name;
                     break;
 
-                // Comment
-                case 1:
+                // The direction column sorts by comment
+                case TreeTableViewIndex.INDEX_DIRECTION:
                     // An empty or null comment stays as the empty string, so rows without a
                     // comment sort before rows that have one when ascending.
                     if (!string.IsNullOrEmpty(item1.Comment))

@@ -215,11 +215,11 @@ namespace VeldaTra.Tic_Import
 
                             // gvl properties
                             gvlObject.AddProperty(new GVLObjectProperty());
-                            IObjectProperty gvlObjectProperty = gvlObject.GetProperty(GVLObjectProperty.Guid);
-                            ((GVLObjectProperty)gvlObjectProperty).ConfigFiles = configFilesData;
-                            ((GVLObjectProperty)gvlObjectProperty).ConfigFileNames = configFilesFilenames;
-                            ((GVLObjectProperty)gvlObjectProperty).DownloadProgram = stNameDownloadProgram;
-                            ((GVLObjectProperty)gvlObjectProperty).DownloadProgramGuid = TicImporter.CreateDownloadPou(projectHandle, ((IOnlineApplicationObject)GetSelectedApplicationObject()).ApplicationGuid, stNameDownloadProgram, stPouDeclaration, stPouCode);
+                            GVLObjectProperty gvlObjectProperty = (GVLObjectProperty)gvlObject.GetProperty(GVLObjectProperty.Guid);
+                            gvlObjectProperty.ConfigFiles = configFilesData;
+                            gvlObjectProperty.ConfigFileNames = configFilesFilenames;
+                            gvlObjectProperty.DownloadProgram = stNameDownloadProgram;
+                            gvlObjectProperty.DownloadProgramGuid = TicImporter.CreateDownloadPou(projectHandle, ((IOnlineApplicationObject)GetSelectedApplicationObject()).ApplicationGuid, stNameDownloadProgram, stPouDeclaration, stPouCode);
 
                             // build properties
                             IBuildProperty2 buildPropertyToModify = gvlObject.GetProperty(GUID_BUILDPROPERTY) as IBuildProperty2;
