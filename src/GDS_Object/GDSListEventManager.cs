@@ -18,10 +18,10 @@ namespace VeldaTra.GDS_Object
         /// The trigger flag is passed through to subscribers unchanged; with no subscribers the
         /// call does nothing.
         /// </summary>
-        public static void RaiseAfterGenerateGDSListEvent(bool trigger)
+        public static void RaiseAfterExportButton(bool bTrigger)
         {
             // Source is always null, so handlers cannot tell which object raised the event.
-            AfterExportButton?.Invoke(null, new AfterExportButtonClickEvents(trigger));
+            AfterExportButton?.Invoke(null, new AfterExportButtonClickEvents(bTrigger));
         }
 
         public class AfterExportButtonClickEvents : EventArgs

@@ -1595,7 +1595,7 @@ namespace VeldaTra.GDS_Object
         {
             // Export is requested through the shared event with true; this handler does not export
             // itself.
-            GDSListEventManager.RaiseAfterGenerateGDSListEvent(true);
+            GDSListEventManager.RaiseAfterExportButton(true);
         }
 
         private void _btnTest_Click(object sender, EventArgs e)

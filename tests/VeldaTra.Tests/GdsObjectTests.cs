@@ -114,7 +114,7 @@ namespace VeldaTra.Tests
             Select(VarDirection.Input, "PLC_PRG.bStart", "PLC_PRG.rSetpoint");
             Select(VarDirection.Output, "GVL.nSpeed");
 
-            GDSListEventManager.RaiseAfterGenerateGDSListEvent(true);
+            GDSListEventManager.RaiseAfterExportButton(true);
 
             string stTicFile = Path.Combine(ProjectFolder, "CODESYS01.tic");
             Assert.True(File.Exists(Path.Combine(ProjectFolder, "links.xml")));
