@@ -109,9 +109,13 @@ namespace HostStandIn
 
         public Form Form { get; private set; }
 
+        /// <summary>The view opened last; its editor is reloaded when another party stores its object.</summary>
+        internal IView View { get; private set; }
+
         /// <summary>Announces a view that the example is about to show.</summary>
         public void OpenView(IView view)
         {
+            View = view;
             ViewOpening?.Invoke(this, new ViewCancelEventArgs(view));
         }
     }

@@ -8,6 +8,7 @@ namespace HostStandIn
     using System.Linq;
     using _3S.CoDeSys.Core.Components;
     using _3S.CoDeSys.Core.Objects;
+    using _3S.CoDeSys.Core.Views;
 
     public class MetaObject : IMetaObject, IMetaObjectStub
     {
@@ -198,6 +199,12 @@ namespace HostStandIn
                 ((MetaObject)metaObject).IsToModify = false;
             }
             Host.RaiseObjectChanged(metaObject.ProjectHandle, metaObject.ObjectGuid);
+            // As the host does: the open view's editor of the object reloads it, unless it stored it itself.
+            IEditorView openView = (Host.Get<Engine>().Frame as Frame)?.View as IEditorView;
+            if (openView != null && !openView.Control.IsDisposed && openView.Editor != editor && openView.Editor.ProjectHandle == metaObject.ProjectHandle && openView.Editor.ObjectGuid == metaObject.ObjectGuid)
+            {
+                openView.Editor.Reload();
+            }
         }
 
         public Guid AddObject(int nProjectHandle, Guid parentObjectGuid, Guid objectGuid, IObject obj, string stName, int nIndex)

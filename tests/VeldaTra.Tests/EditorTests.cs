@@ -42,11 +42,15 @@ namespace VeldaTra.Tests
 
         private T Field<T>(string stName) => (T)typeof(GDSObjectEditor).GetField(stName, Private).GetValue(_editor);
 
+        /// <summary>As the example opens it: the factory's view, set to the object, announced to a frame without a window.</summary>
         private void Open()
         {
             _form?.Dispose();
-            _editor = new GDSObjectEditor { Dock = DockStyle.Fill };
+            ((Engine)APEnvironment.Engine).StartUI(null);
+            _editor = (GDSObjectEditor)new GDSObjectEditorFactory().Create();
+            _editor.Dock = DockStyle.Fill;
             _editor.SetObject(_sample.Handle, _gdsGuid);
+            ((HostStandIn.Frame)APEnvironment.Engine.Frame).OpenView(_editor);
             _form = new Form { Width = 1000, Height = 800 };
             _form.Show();
             _form.Controls.Add(_editor);
@@ -225,6 +229,19 @@ namespace VeldaTra.Tests
             Assert.True(Field<Control>("_lblRefreshHint").Visible);
             Handler("_lblRefreshHintDetailsButton_Click");
             Assert.EndsWith("GVL" + Environment.NewLine, ((MessageService)APEnvironment.Engine.MessageService).Shown.Last());
+        }
+
+        [Fact]
+        public void HintBuild_ListsAVariableAddedToTheListAtOnce()
+        {
+            IMetaObject gvl = APEnvironment.ObjectMgr.GetObjectToModify(_sample.Handle, _sample.GvlGuid);
+            ITextVarDeclObject declaration = (ITextVarDeclObject)((IGVLObject)gvl.Object).Interface;
+            declaration.TextDocument.Text = declaration.TextDocument.Text.Replace("nSpeed : INT;", "nSpeed : INT;\n    tRun : TIME; // run time");
+            APEnvironment.ObjectMgr.SetObject(gvl, true, null);
+            Handler("CheckLanguageModelUpToDateWhileIdle");
+            Field<Button>("_lblRefreshHintBuildButton").PerformClick();
+            Application.DoEvents();
+            Assert.Equal("run time", Item(Row("tRun")).Comment);
         }
 
         [Fact]
