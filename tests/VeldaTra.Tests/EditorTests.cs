@@ -116,6 +116,16 @@ namespace VeldaTra.Tests
             Application.DoEvents();
         }
 
+        /// <summary>Replaces nSpeed's declaration in GVL, stores it for another party and lets the editor see it is outdated.</summary>
+        private void ChangeGvl(string stDeclaration)
+        {
+            IMetaObject gvl = APEnvironment.ObjectMgr.GetObjectToModify(_sample.Handle, _sample.GvlGuid);
+            ITextVarDeclObject declaration = (ITextVarDeclObject)((IGVLObject)gvl.Object).Interface;
+            declaration.TextDocument.Text = declaration.TextDocument.Text.Replace("nSpeed : INT;", stDeclaration);
+            APEnvironment.ObjectMgr.SetObject(gvl, true, null);
+            Handler("CheckLanguageModelUpToDateWhileIdle");
+        }
+
         [Fact]
         public void CheckingChildren_MakesTheParentIndeterminateThenChecked()
         {
@@ -217,11 +227,7 @@ namespace VeldaTra.Tests
         [Fact]
         public void WhileOutdated_EditsAreRefused()
         {
-            IMetaObject gvl = APEnvironment.ObjectMgr.GetObjectToModify(_sample.Handle, _sample.GvlGuid);
-            ITextVarDeclObject declaration = (ITextVarDeclObject)((IGVLObject)gvl.Object).Interface;
-            declaration.TextDocument.Text = declaration.TextDocument.Text.Replace("nSpeed : INT;", "nSpeed : DINT;");
-            APEnvironment.ObjectMgr.SetObject(gvl, true, null);
-            Handler("CheckLanguageModelUpToDateWhileIdle");
+            ChangeGvl("nSpeed : DINT;");
             Click("bEnable", 0);
             Click("nSpeed", 1, MouseButtons.Left, 2);
             Assert.Equal(CheckState.Unchecked, Stored("GVL.bEnable").checkState);
@@ -234,11 +240,7 @@ namespace VeldaTra.Tests
         [Fact]
         public void HintBuild_ListsAVariableAddedToTheListAtOnce()
         {
-            IMetaObject gvl = APEnvironment.ObjectMgr.GetObjectToModify(_sample.Handle, _sample.GvlGuid);
-            ITextVarDeclObject declaration = (ITextVarDeclObject)((IGVLObject)gvl.Object).Interface;
-            declaration.TextDocument.Text = declaration.TextDocument.Text.Replace("nSpeed : INT;", "nSpeed : INT;\n    tRun : TIME; // run time");
-            APEnvironment.ObjectMgr.SetObject(gvl, true, null);
-            Handler("CheckLanguageModelUpToDateWhileIdle");
+            ChangeGvl("nSpeed : INT;\n    tRun : TIME; // run time");
             Field<Button>("_lblRefreshHintBuildButton").PerformClick();
             Application.DoEvents();
             Assert.Equal("run time", Item(Row("tRun")).Comment);
